@@ -125,7 +125,7 @@ namespace YesilcamFighters
 
             // --- Tek vuruş isabet ettiyse özel tekniğe bağlamayı dene ---
             if (_self.State == FighterState.Attack && _self.CurrentMove != null
-                && _self.CurrentMove.fx == SoundFx.Whoosh
+                && _self.CurrentMove.fx == SpecialFx.None
                 && !_self.CurrentMove.knockdown
                 && opp.State == FighterState.Hitstun && opp.ComboTaken == 1
                 && _comboTried != opp.StateFrame

@@ -87,11 +87,11 @@ namespace YesilcamFighters
 
         /// <param name="clipTime">CrossFade start offset in seconds into the target clip,
         /// divided by <paramref name="speed"/> so a sped-up/slowed-down clip lands on the right beat.</param>
-        public void Play(int state, float fade = 0.1f, float clipTime = 0f, bool force = false, float speed = 1f)
+        public void Play(int state, float fade = 0.1f, float clipTime = 0f, bool fullRestart = false, float speed = 1f)
         {
             // Asking again for the current state is ignored, so replaying the same clip, for
-            // example a second hit, needs force.
-            if (animator == null || (!force && _current == state)) return;
+            // example a second hit, needs fullRestart.
+            if (animator == null || (!fullRestart && _current == state)) return;
             _current = state;
             // The 0.01 floor keeps a zero or negative speed from dividing by zero. For example,
             // clipTime 0.3 at speed 1.5 starts 0.2 s into the clip. Layer 0 is the base layer.

@@ -420,8 +420,8 @@ namespace YesilcamFighters
 
             // death blow may replace a heavy normal during its first frames
             if (StateFrame <= BufferFrames && DeathBlowButtons && sim != null && sim.deathBlow != null
-                && (m == config.GetMove(FButton.HeavyPunch, down: false) || m == config.GetMove(FButton.HeavyKick, down: false)
-                    || m == config.GetMove(FButton.HeavyPunch, down: true) || m == config.GetMove(FButton.HeavyKick, down: true)))
+                && (m == config.GetMove(FButton.HeavyPunch, crouching: false) || m == config.GetMove(FButton.HeavyKick, crouching: false)
+                    || m == config.GetMove(FButton.HeavyPunch, crouching: true) || m == config.GetMove(FButton.HeavyKick, crouching: true)))
             {
                 if (sim.deathBlow.TryStart(this)) { _bufferedButtons = 0; _bufferAge = 99; return; }
             }

@@ -307,6 +307,14 @@ namespace YesilcamFighters
                 yield return new WaitForSecondsRealtime(0.4f);
             }
 
+            yield return RoundResult(winner);
+        }
+
+        /// <summary>
+        /// The round's result and the match-over steps, shared by RoundOverFlow and the death blow's end.
+        /// </summary>
+        private IEnumerator RoundResult(FighterController winner)
+        {
             if (winner != null && winner.config != null && winner.config.victoryPose && winner.anim)
                 winner.anim.Play(FighterAnimator.Victory, 0.3f);
 
