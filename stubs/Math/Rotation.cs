@@ -41,7 +41,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap360(a), Wrap360(b), Wrap360(c));
             }
-            set => this = Euler(value);
         }
 
         static float Wrap360(double rad)

@@ -11,8 +11,8 @@ namespace UnityEngine
         public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
-        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
-        public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
+        public Vector2 position => new Vector2(x, y);
+        public Vector2 size => new Vector2(width, height);
         public Vector2 center => new Vector2(x + width * 0.5f, y + height * 0.5f);
 
         /// <summary>Min edges inside, max edges outside.</summary>
@@ -37,9 +37,9 @@ namespace UnityEngine
         Vector3 _center, _extents;
         public Bounds(Vector3 center, Vector3 size) { _center = center; _extents = size * 0.5f; }
 
-        public Vector3 center { get => _center; set => _center = value; }
-        public Vector3 extents { get => _extents; set => _extents = value; }
-        public Vector3 size { get => _extents * 2f; set => _extents = value * 0.5f; }
+        public Vector3 center => _center;
+        public Vector3 extents => _extents;
+        public Vector3 size => _extents * 2f;
         public Vector3 min => _center - _extents;
         public Vector3 max => _center + _extents;
 
@@ -57,10 +57,11 @@ namespace UnityEngine
     public struct Ray
     {
         Vector3 _origin, _direction;
+        /// <summary>The direction is normalized.</summary>
         public Ray(Vector3 origin, Vector3 direction) { _origin = origin; _direction = direction.normalized; }
 
-        public Vector3 origin { get => _origin; set => _origin = value; }
-        public Vector3 direction { get => _direction; set => _direction = value.normalized; }
+        public Vector3 origin => _origin;
+        public Vector3 direction => _direction;
         public Vector3 GetPoint(float distance) => _origin + _direction * distance;
     }
 }

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using YesilcamFighters.Boot;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace YesilcamFighters.Tests
+{
+    /// <summary>Starts the game as boot/ does, for one test: a fresh player, fresh settings, Boot's scene.</summary>
+    public static class Game
+    {
+        public static readonly string Prefs = Path.Combine(Path.GetTempPath(), $"yf-tests-{Environment.ProcessId}.prefs");
+
+        public static FightScene Start(params string[] with) => Start(true, with);
+
+        public static FightScene Start(bool freshPrefs, params string[] with)
+        {
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_PREFS", Prefs);
+            StandIn.Reset();
+            if (freshPrefs && File.Exists(Prefs)) File.Delete(Prefs);
+            // GameSettings loads once per run of the game; a new run starts from its initial values.
+            typeof(GameSettings).TypeInitializer.Invoke(null, null);
+            var scene = FightScene.Build(with);
+            StandIn.Frames(2);
+            return scene;
+        }
+
+        public static void Seconds(float s) => StandIn.Frames(Mathf.RoundToInt(s * 60f));
+
+        public static void Press(string key, int frames = 2) { InputStandIn.Press(key); StandIn.Frames(frames); }
+
+        public static string Screen => StandInScreen.Text();
+
+        /// <summary>Runs frames until the condition holds, at most `seconds`.</summary>
+        public static bool Until(Func<bool> done, float seconds = 30f)
+        {
+            for (int i = 0; i < seconds * 60f; i++)
+            {
+                if (done()) return true;
+                StandIn.Frame();
+            }
+            return done();
+        }
+
+        /// <summary>Main menu → İKİ OYUNCU, then waits for the fight call.</summary>
+        public static FightScene Versus(params string[] with)
+        {
+            var s = Start(with);
+            Press("downArrow");
+            Press("enter");
+            Assert.True(Until(() => s.Match.Phase == MatchPhase.Fighting), "the match never reached the fight");
+            return s;
+        }
+    }
+}
