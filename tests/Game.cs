@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -21,8 +23,16 @@ namespace YesilcamFighters.Tests
             Environment.SetEnvironmentVariable("UNITY_STANDIN_PREFS", Prefs);
             StandIn.Reset();
             if (freshPrefs && File.Exists(Prefs)) File.Delete(Prefs);
-            // GameSettings loads once per run of the game; a new run starts from its initial values.
-            typeof(GameSettings).TypeInitializer.Invoke(null, null);
+            // GameSettings loads once per run of the game; a new run starts from its initial values. Reflection's
+            // TypeInitializer.Invoke does not run an initializer twice, and it leaves fields without one (the
+            // loaded flag, the Changed event) alone: those are cleared, then the initializer's body is called.
+            foreach (var f in typeof(GameSettings).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, null);
+            var rerun = new DynamicMethod("GameSettingsInit", null, Type.EmptyTypes, typeof(GameSettings), true);
+            var il = rerun.GetILGenerator();
+            il.Emit(OpCodes.Call, typeof(GameSettings).TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            rerun.Invoke(null, null);
             var scene = FightScene.Build(with);
             StandIn.Frames(2);
             return scene;
