@@ -145,6 +145,65 @@ namespace YesilcamFighters.Tests
             Assert.True(Time.unscaledTime < 1f);
         }
 
+        // Pause branches: none during the intro; Start doesn't leave settings opened from the pause, Esc goes back
+        // to it; YENİDEN BAŞLAT and ANA MENÜ bring time and sound back.
+        [Fact]
+        public void PauseOnlyInAFightAndItsWaysOut()
+        {
+            var s = Game.Start();
+            InputStandIn.PlugPads(1);
+            Click(Centre, RowY(2));
+            Click(Centre, RowY(3, 5));
+            Game.Press("escape");
+            Assert.Equal(MatchPhase.Intro, s.Match.Phase);
+            Assert.False(GameMenu.IsOpen);
+            Assert.True(Game.Until(() => s.Match.Phase == MatchPhase.Fighting, 3f));
+
+            Game.Press("pad1.startButton");
+            Click(Centre, RowY(3));                                    // AYARLAR
+            Game.Press("pad1.startButton");
+            Assert.Contains("Raunt süresi ve maç uzunluğu yeni maçta geçerli olur.", Game.Screen);
+            Game.Press("escape");
+            Assert.Contains("DURAKLATILDI", Game.Screen);
+            Assert.Equal(0f, Time.timeScale);
+            Click(Centre, RowY(2));                                    // YENİDEN BAŞLAT
+            Assert.Equal(MatchPhase.Intro, s.Match.Phase);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(AudioListener.pause);
+
+            Assert.True(Game.Until(() => s.Match.Phase == MatchPhase.Fighting, 3f));
+            Game.Press("escape");
+            Click(Centre, RowY(5));                                    // ANA MENÜ
+            Assert.Contains("►  TEK OYUNCU  ◄", Game.Screen);
+            Assert.Equal(MatchPhase.Menu, s.Match.Phase);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(AudioListener.pause);
+            Assert.False(s.Match.training);
+        }
+
+        // The settings' steps: a volume stops at 100 % without drifting, the match length and the arena wrap (the
+        // arena through RASTGELE), and a random arena is never the current one.
+        [Fact]
+        public void SettingsStepsClampAndWrap()
+        {
+            var s = Game.Start();
+            Click(Centre, RowY(3));
+            Click(RightHalf, RowY(0, 10));
+            Assert.Equal(0.9f, GameSettings.MasterVolume);
+            Click(RightHalf, RowY(1, 10)); Click(RightHalf, RowY(1, 10));
+            Assert.Contains("◄  100%  ►", Game.Screen);
+            Click(LeftHalf, RowY(6, 10)); Click(LeftHalf, RowY(6, 10));
+            Assert.Equal(3, GameSettings.WinsToMatch);
+            Click(LeftHalf, RowY(8, 10));
+            Assert.Contains("◄  RASTGELE  ►", Game.Screen);
+            Click(LeftHalf, RowY(8, 10));
+            Assert.Equal(2, s.Arena.CurrentArena);
+            Click(RightHalf, RowY(8, 10)); Click(RightHalf, RowY(8, 10)); Click(LeftHalf, RowY(8, 10));
+            Assert.Equal((-1, 0), (GameSettings.Arena, s.Arena.CurrentArena));
+            Game.Press("escape"); Game.Press("downArrow"); Game.Press("enter");
+            Assert.NotEqual(0, s.Arena.CurrentArena);
+        }
+
         // GameSettings.Load clamps stored wins to 1..3 and difficulty to 0..2.
         [Fact]
         public void LoadClampsStoredSettings()
