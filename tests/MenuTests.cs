@@ -112,8 +112,10 @@ namespace YesilcamFighters.Tests
             Click(RightHalf, RowY(8, 10));                             // ARENA → the second (saves at once)
             Game.Press("downArrow"); Game.Press("downArrow");          // GERİ, then ANA SES
             Game.Press("leftArrow");                                   // ANA SES 80 → 70
-            for (int i = 0; i < 5; i++) Game.Press("downArrow");
-            Game.Press("rightArrow");                                  // RAUNT SÜRESİ 60 → 99
+            for (int i = 0; i < 3; i++) Game.Press("downArrow");
+            Game.Press("rightArrow");                                  // TAM EKRAN AÇIK → KAPALI
+            Game.Press("downArrow"); Game.Press("rightArrow");         // ÇÖZÜNÜRLÜK 1920 × 1080 → 2560 × 1440
+            Game.Press("downArrow"); Game.Press("rightArrow");         // RAUNT SÜRESİ 60 → 99
             Game.Press("downArrow"); Game.Press("leftArrow");          // MAÇ 2 → 1
             Game.Press("downArrow"); Game.Press("rightArrow");         // ZORLUK ORTA → ZOR
             Game.Press("escape");                                      // leaving the screen saves the rest
@@ -122,9 +124,11 @@ namespace YesilcamFighters.Tests
             Assert.Equal(0.7f, GameSettings.MasterVolume, 3);
             Assert.Equal(0.7f, AudioListener.volume, 3);
             Assert.Equal(1, s.Arena.CurrentArena);
-            Click(Centre, RowY(3));
+            Assert.Equal(2560, UnityEngine.Screen.width);
+            for (int i = 0; i < 3; i++) Game.Press("downArrow");
+            Game.Press("enter");
             var screen = Game.Screen;
-            foreach (var v in new[] { "70%", "99 SN", "TEK RAUNT", "ZOR", s.Arena.ArenaName(1) })
+            foreach (var v in new[] { "70%", "KAPALI", "2560 × 1440", "99 SN", "TEK RAUNT", "ZOR", s.Arena.ArenaName(1) })
                 Assert.Contains($"◄  {v}  ►", screen);
             Game.Press("escape"); Game.Press("enter"); Game.Press("upArrow"); Game.Press("upArrow"); Game.Press("enter");
             Assert.True(Game.Until(() => s.Match.Phase == MatchPhase.Intro, 1f));

@@ -85,11 +85,16 @@ namespace UnityEngine
         public int width, height;
     }
 
+    /// <summary>The player keeps its window size and mode between runs, through the player prefs.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode = FullScreenMode.FullScreenWindow;
+        public static int width => PlayerPrefs.GetInt("standin.screen.width", 1920);
+        public static int height => PlayerPrefs.GetInt("standin.screen.height", 1080);
+        public static FullScreenMode fullScreenMode
+        {
+            get => (FullScreenMode)PlayerPrefs.GetInt("standin.screen.mode", (int)FullScreenMode.FullScreenWindow);
+            set => PlayerPrefs.SetInt("standin.screen.mode", (int)value);
+        }
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;
@@ -102,7 +107,10 @@ namespace UnityEngine
             new Resolution { width = 1600, height = 900 }, new Resolution { width = 1920, height = 1080 },
             new Resolution { width = 2560, height = 1440 },
         };
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
-        internal static void StandInReset() { width = 1920; height = 1080; fullScreenMode = FullScreenMode.FullScreenWindow; }
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            PlayerPrefs.SetInt("standin.screen.width", w); PlayerPrefs.SetInt("standin.screen.height", h);
+            fullScreenMode = mode;
+        }
     }
 }
