@@ -10,16 +10,8 @@ using Xunit;
 namespace YesilcamFighters.Tests
 {
     // HUD, audio, camera, arena, debug overlays and the test components (jobs 11-16).
-    public class ShowTests : IDisposable
+    public class ShowTests
     {
-        // GameSettings' initial values around each test: Game.Start's type-initializer call doesn't reset them.
-        public ShowTests() => Dispose();
-        public void Dispose()
-        {
-            GameSettings.SfxVolume = 0.9f; GameSettings.MusicVolume = 0.5f;
-            GameSettings.RoundSeconds = 60; GameSettings.WinsToMatch = 2; GameSettings.Arena = 0;
-        }
-
         static void Wait(string text, float sec = 30f) => Assert.True(Game.Until(() => Game.Screen.Contains(text), sec), text);
         static void Until(Func<bool> done, float sec = 30f) => Assert.True(Game.Until(done, sec));
         static void Has(params string[] parts) { foreach (var p in parts) Assert.Contains(p, Game.Screen); }
