@@ -21,7 +21,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name ?? ""; set => _name = value; }
         public HideFlags hideFlags;
-        public int GetInstanceID() => id;
 
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
         public static bool operator ==(Object a, Object b)
@@ -35,7 +34,6 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object o, float t = 0f) { if (o) Loop.QueueDestroy(o, t); }
-        public static void DestroyImmediate(Object o) { if (o) Loop.DestroyNow(o); }
 
         /// <summary>Copies a plain object (a Mesh, a Material): its arrays and lists are copied too.</summary>
         public static T Instantiate<T>(T original) where T : Object
@@ -174,6 +172,5 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Loop.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Loop.StopCoroutines(this);
     }
 }

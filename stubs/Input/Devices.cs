@@ -30,16 +30,10 @@ namespace UnityEngine.InputSystem
         public ButtonControl leftArrowKey { get; } = new ButtonControl();
         public ButtonControl rightArrowKey { get; } = new ButtonControl();
 
-        public ButtonControl numpad0Key { get; } = new ButtonControl();
         public ButtonControl numpad1Key { get; } = new ButtonControl();
         public ButtonControl numpad2Key { get; } = new ButtonControl();
-        public ButtonControl numpad3Key { get; } = new ButtonControl();
         public ButtonControl numpad4Key { get; } = new ButtonControl();
         public ButtonControl numpad5Key { get; } = new ButtonControl();
-        public ButtonControl numpad6Key { get; } = new ButtonControl();
-        public ButtonControl numpad7Key { get; } = new ButtonControl();
-        public ButtonControl numpad8Key { get; } = new ButtonControl();
-        public ButtonControl numpad9Key { get; } = new ButtonControl();
         public ButtonControl numpadEnterKey { get; } = new ButtonControl();
 
         public ButtonControl enterKey { get; } = new ButtonControl();
@@ -49,7 +43,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl f1Key { get; } = new ButtonControl();
         public ButtonControl f2Key { get; } = new ButtonControl();
         public ButtonControl f3Key { get; } = new ButtonControl();
-        public ButtonControl f4Key { get; } = new ButtonControl();
         public ButtonControl f5Key { get; } = new ButtonControl();
     }
 

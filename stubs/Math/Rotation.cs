@@ -143,115 +143,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>4x4 matrix, mRC = row R, column C; points are columns (M * p).</summary>
+    /// <summary>A 4x4 matrix: kept (GUI.matrix), not applied.</summary>
     public struct Matrix4x4
     {
         public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
 
-        internal float this[int r, int c]
-        {
-            get => r switch
-            {
-                0 => c switch { 0 => m00, 1 => m01, 2 => m02, _ => m03 },
-                1 => c switch { 0 => m10, 1 => m11, 2 => m12, _ => m13 },
-                2 => c switch { 0 => m20, 1 => m21, 2 => m22, _ => m23 },
-                _ => c switch { 0 => m30, 1 => m31, 2 => m32, _ => m33 },
-            };
-            set
-            {
-                switch (r * 4 + c)
-                {
-                    case 0: m00 = value; break; case 1: m01 = value; break; case 2: m02 = value; break; case 3: m03 = value; break;
-                    case 4: m10 = value; break; case 5: m11 = value; break; case 6: m12 = value; break; case 7: m13 = value; break;
-                    case 8: m20 = value; break; case 9: m21 = value; break; case 10: m22 = value; break; case 11: m23 = value; break;
-                    case 12: m30 = value; break; case 13: m31 = value; break; case 14: m32 = value; break; default: m33 = value; break;
-                }
-            }
-        }
-
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
 
         public static Matrix4x4 Scale(Vector3 s) => new Matrix4x4 { m00 = s.x, m11 = s.y, m22 = s.z, m33 = 1 };
-
-        internal static Matrix4x4 Rotate(Quaternion q)
-        {
-            float x = q.x, y = q.y, z = q.z, w = q.w;
-            return new Matrix4x4
-            {
-                m00 = 1 - 2 * (y * y + z * z), m01 = 2 * (x * y - w * z), m02 = 2 * (x * z + w * y),
-                m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z), m12 = 2 * (y * z - w * x),
-                m20 = 2 * (x * z - w * y), m21 = 2 * (y * z + w * x), m22 = 1 - 2 * (x * x + y * y),
-                m33 = 1,
-            };
-        }
-
-        /// <summary>Translate * Rotate * Scale.</summary>
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            Matrix4x4 m = Rotate(q);
-            m.m00 *= s.x; m.m10 *= s.x; m.m20 *= s.x;
-            m.m01 *= s.y; m.m11 *= s.y; m.m21 *= s.y;
-            m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
-            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
-            return m;
-        }
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            var m = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++)
-                    m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
-            return m;
-        }
-
-        /// <summary>Full projective transform of a point (divides by w).</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 v = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return w != 0 ? v / w : v;
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
-
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z,
-            m10 * v.x + m11 * v.y + m12 * v.z,
-            m20 * v.x + m21 * v.y + m22 * v.z);
-
-        /// <summary>General inverse by Gauss-Jordan elimination; a singular matrix gives the zero matrix.</summary>
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                Matrix4x4 a = this, inv = identity;
-                for (int c = 0; c < 4; c++)
-                {
-                    int p = c;
-                    for (int r = c + 1; r < 4; r++) if (MathF.Abs(a[r, c]) > MathF.Abs(a[p, c])) p = r;
-                    if (MathF.Abs(a[p, c]) < 1e-12f) return new Matrix4x4();
-                    if (p != c)
-                        for (int k = 0; k < 4; k++)
-                        {
-                            (a[c, k], a[p, k]) = (a[p, k], a[c, k]);
-                            (inv[c, k], inv[p, k]) = (inv[p, k], inv[c, k]);
-                        }
-                    float d = a[c, c];
-                    for (int k = 0; k < 4; k++) { a[c, k] /= d; inv[c, k] /= d; }
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r == c) continue;
-                        float f = a[r, c];
-                        if (f == 0) continue;
-                        for (int k = 0; k < 4; k++) { a[r, k] -= f * a[c, k]; inv[r, k] -= f * inv[c, k]; }
-                    }
-                }
-                return inv;
-            }
-        }
     }
 }

@@ -42,16 +42,6 @@ namespace UnityEngine
         public Vector3 size => _extents * 2f;
         public Vector3 min => _center - _extents;
         public Vector3 max => _center + _extents;
-
-        /// <summary>Grows the box to hold p.</summary>
-        public void Encapsulate(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            lo = new Vector3(Mathf.Min(lo.x, p.x), Mathf.Min(lo.y, p.y), Mathf.Min(lo.z, p.z));
-            hi = new Vector3(Mathf.Max(hi.x, p.x), Mathf.Max(hi.y, p.y), Mathf.Max(hi.z, p.z));
-            _center = (lo + hi) * 0.5f;
-            _extents = (hi - lo) * 0.5f;
-        }
     }
 
     public struct Ray

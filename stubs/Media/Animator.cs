@@ -75,7 +75,6 @@ namespace UnityEngine
         readonly Dictionary<int, Transform> _bones = new Dictionary<int, Transform>();
         readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
         readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
-        readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
         readonly float[] _layerWeights = { 1f, 0f };
 
         public float speed { get; set; } = 1f;
@@ -128,23 +127,17 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => _floats[id] = value;
         public float GetFloat(int id) => _floats.TryGetValue(id, out var v) ? v : 0f;
         public void SetBool(int id, bool value) => _bools[id] = value;
-        public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
-        public void SetInteger(int id, int value) => _ints[id] = value;
-        public void SetTrigger(int id) => _bools[id] = true;
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
             if (layerIndex > 0 && layerIndex < _layerWeights.Length) _layerWeights[layerIndex] = weight;
         }
 
-        public float GetLayerWeight(int layerIndex)
-            => layerIndex >= 0 && layerIndex < _layerWeights.Length ? _layerWeights[layerIndex] : 0f;
-
         /// <summary>Back to the controller's defaults: bones looked up again, no state, parameters and layer weights reset.</summary>
         public void Rebind()
         {
             _bones.Clear();
-            _floats.Clear(); _bools.Clear(); _ints.Clear();
+            _floats.Clear(); _bools.Clear();
             _layerWeights[0] = 1f; _layerWeights[1] = 0f;
             StandInState = 0;
         }

@@ -51,14 +51,8 @@ namespace UnityEngine.Playables
         public void RebuildGraph() { }
 
         public void SetGenericBinding(Object key, Object value) { if (key != null) _bindings[key] = value; }
-        public Object GetGenericBinding(Object key) => key != null && _bindings.TryGetValue(key, out var v) ? v : null;
 
         public void SetReferenceValue(string id, Object value) { _references[id ?? ""] = value; }
-        public Object GetReferenceValue(string id, out bool idValid)
-        {
-            idValid = _references.TryGetValue(id ?? "", out var v);
-            return v;
-        }
 
         /// <summary>Player loop hook, after Update and coroutines: advances every playing director.</summary>
         internal static void StandInAdvanceAll()

@@ -24,8 +24,6 @@ namespace UnityEngine
         readonly Dictionary<string, Vector4> _vectors = new Dictionary<string, Vector4>();
         readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Vector2> _scales = new Dictionary<string, Vector2>();
-        readonly Dictionary<string, Vector2> _offsets = new Dictionary<string, Vector2>();
-        readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
@@ -37,8 +35,6 @@ namespace UnityEngine
             foreach (var kv in source._vectors) _vectors[kv.Key] = kv.Value;
             foreach (var kv in source._textures) _textures[kv.Key] = kv.Value;
             foreach (var kv in source._scales) _scales[kv.Key] = kv.Value;
-            foreach (var kv in source._offsets) _offsets[kv.Key] = kv.Value;
-            _keywords.UnionWith(source._keywords);
         }
 
         public Shader shader { get; set; }
@@ -47,7 +43,6 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
 
         public void SetFloat(string name, float value) => _floats[name] = value;
         public void SetInt(string name, int value) => _floats[name] = value;
@@ -55,23 +50,16 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => _vectors[name] = value;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
         public void SetTextureScale(string name, Vector2 value) => _scales[name] = value;
-        public void SetTextureOffset(string name, Vector2 value) => _offsets[name] = value;
 
         public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
         public int GetInt(string name) => (int)GetFloat(name);
         public Color GetColor(string name) => _colors.TryGetValue(name, out var v) ? v : default;
-        public Vector4 GetVector(string name) => _vectors.TryGetValue(name, out var v) ? v : default;
         public Texture GetTexture(string name) => _textures.TryGetValue(name, out var v) ? v : null;
         /// <summary>A texture whose scale was never set has tiling (1, 1).</summary>
         public Vector2 GetTextureScale(string name) => _scales.TryGetValue(name, out var v) ? v : new Vector2(1f, 1f);
-        public Vector2 GetTextureOffset(string name) => _offsets.TryGetValue(name, out var v) ? v : default;
 
         public bool HasProperty(string name) => _floats.ContainsKey(name) || _colors.ContainsKey(name) || _vectors.ContainsKey(name)
-            || _textures.ContainsKey(name) || _scales.ContainsKey(name) || _offsets.ContainsKey(name);
-
-        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
+            || _textures.ContainsKey(name) || _scales.ContainsKey(name);
     }
 
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
@@ -105,12 +93,6 @@ namespace UnityEngine
 
         /// <summary>A pixel outside the texture is not written.</summary>
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = To32(color); }
-        /// <summary>Coordinates outside the texture are clamped to its edge.</summary>
-        public Color GetPixel(int x, int y)
-        {
-            var c = _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
-            return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        }
 
         public void SetPixels(Color[] colors)
         {

@@ -56,12 +56,6 @@ namespace UnityEngine
             _block = new MaterialPropertyBlock();
             properties.CopyTo(_block);
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (_block != null) _block.CopyTo(dest);
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -196,7 +190,6 @@ namespace UnityEngine
 
         public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
         public bool useWorldSpace { get; set; } = true;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
