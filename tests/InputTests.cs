@@ -9,21 +9,23 @@ namespace YesilcamFighters.Tests
     public class InputTests
     {
         static (int, int, int) Of(InputFrame f) => (f.x, f.y, f.held);
+        static void Each(System.Action<string> act, params string[] keys) { foreach (var k in keys) act(k); }
 
         [Fact]
         public void EachSlotsKeysAndPadAreReadRelativeToFacing()
         {
             var s = FightTests.Fight(); var p1 = s.Fighter1; var p2 = s.Fighter2;
-            foreach (var k in new[] { "d", "y", "leftArrow", "downArrow", "numpad2" }) InputStandIn.Down(k);
+            var keys = new[] { "d", "y", "leftArrow", "downArrow", "numpad2" };
+            Each(InputStandIn.Down, keys);
             StandIn.Frames(2);
             Assert.Equal((1, 0, 1 << 1), Of(p1.LastInput));     // facing right: D is forward, Y heavy punch
             Assert.Equal((1, -1, 1 << 3), Of(p2.LastInput));    // facing left: ← is forward, Numpad 2 heavy kick
-            foreach (var k in new[] { "d", "y", "leftArrow", "downArrow", "numpad2" }) InputStandIn.Up(k);
+            Each(InputStandIn.Up, keys);
 
             s.Sim.swapSides = true;
             s.Sim.ResetPositions();
             InputStandIn.PlugPads(2);
-            foreach (var k in new[] { "pad1.dpad.right", "pad1.buttonEast", "pad2.leftStick.up", "pad2.buttonWest" }) InputStandIn.Down(k);
+            Each(InputStandIn.Down, "pad1.dpad.right", "pad1.buttonEast", "pad2.leftStick.up", "pad2.buttonWest");
             StandIn.Frames(2);
             Assert.Equal((-1, 0, 1 << 3), Of(p1.LastInput));    // fighter 1 now faces left: → is back
             Assert.Equal((0, 1, 1 << 0), Of(p2.LastInput));
@@ -63,7 +65,7 @@ namespace YesilcamFighters.Tests
         }
 
         [Fact]
-        public void AScriptWinsOverTheKeyboard()
+        public void AScriptWinsOverTheKeysAndThePauseMenuDropsPresses()
         {
             var p1 = FightTests.Fight().Fighter1;
             p1.input.scripted = _ => new InputFrame { y = -1 };
@@ -71,12 +73,9 @@ namespace YesilcamFighters.Tests
             StandIn.Frames(3);
             Assert.Equal(Crouch, p1.State);
             Assert.Equal((0, -1, 0), Of(p1.LastInput));
-        }
 
-        [Fact]
-        public void PressesMadeInThePauseMenuAreDropped()
-        {
-            var p1 = FightTests.Fight().Fighter1;
+            p1.input.scripted = null;
+            InputStandIn.Up("w");
             Game.Press("escape");
             Assert.Contains("DURAKLATILDI", Game.Screen);
             Game.Press("t");
