@@ -416,7 +416,8 @@ namespace YesilcamFighters
         {
             int stop = 0;
             // The loop runs backwards because entries are removed while iterating. A clash can
-            // remove two entries, so pi may end up past the end; the next check skips that.
+            // remove two entries, so pi may end up past the end; the next check skips that. A super
+            // that removes an earlier entry moves down with it, so pi follows it.
             for (int pi = _projectiles.Count - 1; pi >= 0; pi--)
             {
                 if (pi >= _projectiles.Count) continue;
@@ -441,7 +442,7 @@ namespace YesilcamFighters
                     SpecialFxVisual.CreateImpact(p.move.fx, mid);
                     SpecialFxVisual.CreateImpact(q.move.fx, mid);
                     // Süper, normal mermiyi yok edip yoluna devam eder; diğer durumlarda ikisi de yok olur.
-                    if (p.move.super && !q.move.super) { RemoveProjectile(q); break; }
+                    if (p.move.super && !q.move.super) { RemoveProjectile(q); if (qi < pi) pi--; break; }
                     else if (q.move.super && !p.move.super) { RemoveProjectile(p); projCollided = true; break; }
                     else { RemoveProjectile(q); RemoveProjectile(p); projCollided = true; break; }
                 }
