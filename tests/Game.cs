@@ -55,14 +55,25 @@ namespace YesilcamFighters.Tests
             return done();
         }
 
-        /// <summary>Main menu → İKİ OYUNCU, then waits for the fight call.</summary>
-        public static FightScene Versus(params string[] with)
+        /// <summary>Main menu → İKİ OYUNCU with these settings, a short round flow and no challenge voices,
+        /// then waits for the fight call.</summary>
+        public static FightScene Versus(int wins = 2, int seconds = 60)
         {
-            var s = Start(with);
+            var s = Start();
+            GameSettings.WinsToMatch = wins;
+            GameSettings.RoundSeconds = seconds;
+            s.Fighter1.config.challengeVoice = s.Fighter2.config.challengeVoice = null;
+            Fast(s.Match);
             Press("downArrow");
             Press("enter");
             Assert.True(Until(() => s.Match.Phase == MatchPhase.Fighting), "the match never reached the fight");
             return s;
+        }
+
+        public static void Fast(MatchManager m)
+        {
+            m.roundIntroSeconds = m.fightCallSeconds = m.koSlowMoSeconds = 0.2f;
+            m.roundOverSeconds = 0.4f;
         }
     }
 }

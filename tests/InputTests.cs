@@ -14,7 +14,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void EachSlotsKeysAndPadAreReadRelativeToFacing()
         {
-            var s = FightTests.Fight(); var p1 = s.Fighter1; var p2 = s.Fighter2;
+            var s = Game.Versus(); var p1 = s.Fighter1; var p2 = s.Fighter2;
             var keys = new[] { "d", "y", "leftArrow", "downArrow", "numpad2" };
             Each(InputStandIn.Down, keys);
             StandIn.Frames(2);
@@ -34,7 +34,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void APressIsReportedOnceEvenWithoutASampleInItsFrame()
         {
-            var p1 = FightTests.Fight().Fighter1;
+            var p1 = Game.Versus().Fighter1;
             InputStandIn.Down("t");
             int reported = 0;
             for (int i = 0; i < 5; i++) { StandIn.Frame(); if (p1.LastInput.Pressed(FButton.LightPunch)) reported++; }
@@ -53,7 +53,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void QuarterCirclesMatchOnlyInsideTheWindow()
         {
-            var s = FightTests.Fight(); var p1 = s.Fighter1; var p2 = s.Fighter2;
+            var s = Game.Versus(); var p1 = s.Fighter1; var p2 = s.Fighter2;
             InputStandIn.Down("s"); InputStandIn.Down("downArrow"); StandIn.Frames(2);
             InputStandIn.Down("d"); InputStandIn.Down("rightArrow"); StandIn.Frames(2);
             InputStandIn.Up("s"); InputStandIn.Up("downArrow"); StandIn.Frames(2);
@@ -67,7 +67,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void AScriptWinsOverTheKeysAndThePauseMenuDropsPresses()
         {
-            var p1 = FightTests.Fight().Fighter1;
+            var p1 = Game.Versus().Fighter1;
             p1.input.scripted = _ => new InputFrame { y = -1 };
             InputStandIn.Down("w"); InputStandIn.Press("t");
             StandIn.Frames(3);

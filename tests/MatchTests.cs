@@ -10,26 +10,6 @@ namespace YesilcamFighters.Tests
     {
         static bool Shows(string text, float seconds = 10f) => Game.Until(() => Game.Screen.Contains(text), seconds);
 
-        static void Fast(MatchManager m)
-        {
-            m.roundIntroSeconds = m.fightCallSeconds = m.koSlowMoSeconds = 0.2f;
-            m.roundOverSeconds = 0.4f;
-        }
-
-        // Main menu → İKİ OYUNCU with these settings; shortened flow, no challenge voices.
-        static FightScene Versus(int wins = 2, int seconds = 60)
-        {
-            var s = Game.Start();
-            GameSettings.WinsToMatch = wins;
-            GameSettings.RoundSeconds = seconds;
-            s.Fighter1.config.challengeVoice = s.Fighter2.config.challengeVoice = null;
-            Fast(s.Match);
-            Game.Press("downArrow");
-            Game.Press("enter");
-            Assert.True(Game.Until(() => s.Match.Phase == MatchPhase.Fighting), "no fight");
-            return s;
-        }
-
         static void P1Attacks(FightScene s, string key)   // walks up to P2 with D first
         {
             InputStandIn.Down("d");
@@ -44,7 +24,7 @@ namespace YesilcamFighters.Tests
         {
             var s = Game.Start();
             var m = s.Match;
-            Fast(m);
+            Game.Fast(m);
             FighterController matchWinner = s.Fighter1;
             m.OnMatchEnd += w => matchWinner = w;
             Game.Press("downArrow");
@@ -103,7 +83,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void TimeUpJudgesHealthRatioAndADrawScoresBoth()
         {
-            var s = Versus(seconds: 1);
+            var s = Game.Versus(seconds: 1);
             s.Fighter2.config.maxHealth = 150f;
             s.Fighter1.SetHealth(50f);   // 0.5
             s.Fighter2.SetHealth(60f);   // 0.4
@@ -121,7 +101,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void DeathBlowPlaysItsImpactsAndEndsTheMatch()
         {
-            var s = Versus(wins: 1);
+            var s = Game.Versus(wins: 1);
             var victim = s.Fighter2;
             var impacts = new List<bool>();
             float finalX = 0f;
@@ -155,7 +135,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void DeathBlowNeedsMatchPointAndHealthUnderAFifth()
         {
-            var s = Versus();
+            var s = Game.Versus();
             bool Idle() => Game.Until(() => s.Fighter1.State == FighterState.Idle, 2f);
             s.Fighter2.SetHealth(10f);
             HeavyPunchAndKick();
@@ -233,7 +213,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void CpuGuardsAnAttackAndPunishesItsRecovery()
         {
-            var s = Versus();
+            var s = Game.Versus();
             var p1 = s.Fighter1; var cpu = s.Fighter2;
             int tick = 0, guarded = 0, punished = 0;
             p1.input.scripted = _ => new InputFrame { pressed = (byte)(tick++ % 60 == 0 ? 1 << (int)FButton.HeavyKick : 0) };
@@ -253,7 +233,7 @@ namespace YesilcamFighters.Tests
         [Fact]
         public void CpuAttacksOnlyWithinReachAndHardMoreOftenThanEasy()
         {
-            var s = Versus();
+            var s = Game.Versus();
             var p1 = s.Fighter1; var cpu = s.Fighter2; var c = cpu.config;
             p1.input.scripted = _ => default;
             var reach = new[] { c.crouchHeavyPunch, c.heavyKick, c.forwardHeavyPunch, c.forwardHeavyKick };

@@ -260,6 +260,7 @@ namespace YesilcamFighters.Tests
         {
             var s = Game.Versus();
             var lines = s.DebugDraw.GetComponentInChildren<MeshRenderer>();
+            Game.Seconds(2f);                                  // the neutral entry passes 99 samples
             Keys("f1", "f2", "f3");
             Has("P1 Kaplan Rıza   Can: 100/100\nDurum: Idle", "X: 1.10  Y: 0.00", "P1 girdi\n99+\n•\nP2 girdi");
             Assert.True(lines.enabled && lines.GetComponent<MeshFilter>().sharedMesh.vertexCount > 100);
