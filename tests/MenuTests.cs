@@ -8,9 +8,12 @@ namespace YesilcamFighters.Tests
 {
     public class MenuTests
     {
-        // Screen pixels (1920x1080, canvas scale 1) of row i's centre, from GameMenu.Layout without the poster:
-        // the panel's top is 250 below the screen's top (y 830), the list 10 below it, row i's top 24 + i * pitch
+        // Screen pixels (1920x1080, canvas scale 1) of row i's centre, from GameMenu.Layout. The main menu is the
+        // poster screen: its panel's bottom is 975 below the screen's top (y 105), six rows high (36 + 6 * 60), so
+        // its top is at y 501, the list 10 below it, row i's top 18 + i * 60 lower and 54 high. Other screens: the
+        // panel's top is 250 below the screen's top (y 830), the list 10 below it, row i's top 24 + i * pitch
         // lower, the row pitch - 6 high; the pitch is 70, or 60 on screens with more than six rows.
+        static float MainRowY(int i) => 501 - 10 - 18 - 60 * i - 27;
         static float RowY(int i, int rows = 6) => rows > 6 ? 820 - 24 - 60 * i - 27 : 820 - 24 - 70 * i - 32;
         const float Centre = 960, LeftHalf = 700, RightHalf = 1220;
 
@@ -21,7 +24,7 @@ namespace YesilcamFighters.Tests
         {
             var s = Game.Start();
             InputStandIn.PlugPads(1);
-            Click(Centre, RowY(2));
+            Click(Centre, MainRowY(2));
             Click(Centre, RowY(3, 5));
             Assert.True(Game.Until(() => s.Match.Phase == MatchPhase.Fighting, 3f));
             return s;
@@ -48,14 +51,15 @@ namespace YesilcamFighters.Tests
             Game.Press("a");
             Assert.Contains("►  TARAF\n◄  SOL  ►", Game.Screen);
             Game.Press("escape");
-            Assert.Contains("Sokakların efendisi kim?", Game.Screen);
+            Assert.Contains("►  TEK OYUNCU  ◄", Game.Screen);
+            Assert.DoesNotContain("Sokakların efendisi kim?", Game.Screen);
 
-            InputStandIn.Point(Centre, RowY(3)); StandIn.Frames(2);
+            InputStandIn.Point(Centre, MainRowY(3)); StandIn.Frames(2);
             Assert.Contains("►  AYARLAR  ◄", Game.Screen);
-            Click(Centre, RowY(4));
+            Click(Centre, MainRowY(4));
             Assert.Contains("Sol çubuk / D-pad", Game.Screen);
             Game.Press("pad1.buttonEast");
-            Click(LeftHalf, RowY(0));
+            Click(Centre, MainRowY(0));
             Click(LeftHalf, RowY(2));
             Assert.Contains("►  ZORLUK\n◄  KOLAY  ►", Game.Screen);
             Assert.Equal(CpuDifficulty.Easy, GameSettings.Difficulty);
@@ -108,7 +112,7 @@ namespace YesilcamFighters.Tests
         public void SettingsSurviveARestart()
         {
             Game.Start();
-            Click(Centre, RowY(3));
+            Click(Centre, MainRowY(3));
             Click(RightHalf, RowY(8, 10));                             // ARENA → the second (saves at once)
             Game.Press("downArrow"); Game.Press("downArrow");          // GERİ, then ANA SES
             Game.Press("leftArrow");                                   // ANA SES 80 → 70
@@ -156,7 +160,7 @@ namespace YesilcamFighters.Tests
         {
             var s = Game.Start();
             InputStandIn.PlugPads(1);
-            Click(Centre, RowY(2));
+            Click(Centre, MainRowY(2));
             Click(Centre, RowY(3, 5));
             Game.Press("escape");
             Assert.Equal(MatchPhase.Intro, s.Match.Phase);
@@ -191,7 +195,7 @@ namespace YesilcamFighters.Tests
         public void SettingsStepsClampAndWrap()
         {
             var s = Game.Start();
-            Click(Centre, RowY(3));
+            Click(Centre, MainRowY(3));
             Click(RightHalf, RowY(0, 10));
             Assert.Equal(0.9f, GameSettings.MasterVolume);
             Click(RightHalf, RowY(1, 10)); Click(RightHalf, RowY(1, 10));

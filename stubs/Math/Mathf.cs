@@ -89,14 +89,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Seeded xorshift128 generator. Same default seed after every StandInReset.</summary>
+    /// <summary>xorshift128 generator, seeded from the clock at start and after every StandInReset, as the player seeds it.</summary>
     public static class Random
     {
-        const int DefaultSeed = 12345;
         static uint s0, s1, s2, s3;
 
-        static Random() => InitState(DefaultSeed);
-        internal static void StandInReset() => InitState(DefaultSeed);
+        static Random() => StandInReset();
+        internal static void StandInReset() => InitState((int)DateTime.UtcNow.Ticks ^ Environment.TickCount);
 
         public static void InitState(int seed)
         {

@@ -118,10 +118,21 @@ namespace UnityEngine
             => new Font(fontNames != null && fontNames.Length > 0 ? fontNames[0] : "Font");
     }
 
-    /// <summary>There are no resource files: Load finds nothing. The built-in resource is a Font of that name.</summary>
+    /// <summary>
+    /// Load finds a texture by its path (no extension) among the PNG files of the Resources folder beside the
+    /// program: its size is read from the PNG header, its pixels stay blank. Anything else is null. The built-in
+    /// resource is a Font of that name.
+    /// </summary>
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
+        public static T Load<T>(string path) where T : Object
+        {
+            var file = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", path + ".png");
+            if (!typeof(T).IsAssignableFrom(typeof(Texture2D)) || !System.IO.File.Exists(file)) return null;
+            var png = System.IO.File.ReadAllBytes(file);
+            int Word(int at) => png[at] << 24 | png[at + 1] << 16 | png[at + 2] << 8 | png[at + 3];
+            return (T)(Object)new Texture2D(Word(16), Word(20)) { name = System.IO.Path.GetFileName(path) };
+        }
         public static T GetBuiltinResource<T>(string path) where T : Object
             => typeof(T).IsAssignableFrom(typeof(Font)) ? (T)(Object)new Font(path) : null;
     }
