@@ -187,7 +187,7 @@ namespace YesilcamFighters.Boot
 
         // ------------------------------------------------------------------ arena
 
-        static Texture2D Blank(int w = 4, int h = 4) => new Texture2D(w, h);
+        static Texture2D Blank() => new Texture2D(4, 4);
 
         /// <summary>A blank spectator sheet: one plain block for the normal pose, one for the reaction.</summary>
         static Texture2D SpectatorSheet()
