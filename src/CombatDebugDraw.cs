@@ -46,6 +46,13 @@ namespace YesilcamFighters
             _renderer.sharedMaterial = mat;
         }
 
+        // The mesh and the DontSave material are made at run time, so they go with the component.
+        void OnDestroy()
+        {
+            Destroy(_mesh);
+            if (_renderer) Destroy(_renderer.sharedMaterial);
+        }
+
         void Update()
         {
             if (Keyboard.current != null && Keyboard.current.f2Key.wasPressedThisFrame)

@@ -180,12 +180,11 @@ namespace YesilcamFighters
         bool CanAct()
         {
             var s = _self.State;
-            // Hitstun and Blockstun count as able to act, so a queued press is sent even while
-            // stunned.
+            // Hitstun and Blockstun do not count, so a press queued while stunned waits for them
+            // to end.
             return s == FighterState.Idle || s == FighterState.WalkForward
                 || s == FighterState.WalkBack || s == FighterState.Crouch
-                || s == FighterState.Landing || s == FighterState.Hitstun
-                || s == FighterState.Blockstun;
+                || s == FighterState.Landing;
         }
 
         void Hold(int x, int y, int frames)
@@ -323,7 +322,7 @@ namespace YesilcamFighters
 
             // Chance is 0.35 + aggression × 0.3, about 0.48 on Medium. A projectile super also
             // needs CanFireProjectile; any other super needs distance under 1.6.
-            if (_self.SuperReady && CanAct() && _cooldown == 0 && r < 0.35f + _p.aggression * 0.3f)
+            if (_self.SuperReady && cfg != null && CanAct() && _cooldown == 0 && r < 0.35f + _p.aggression * 0.3f)
             {
                 bool projRange = !cfg.superMove.projectile || (_self.sim == null || _self.sim.CanFireProjectile(_self));
                 if (projRange && (cfg.superMove.projectile || dist < 1.6f))

@@ -84,9 +84,10 @@ namespace YesilcamFighters
             if (director == null) director = GetComponent<PlayableDirector>();
             if (director != null)
             {
-                // The timeline only starts from Play, and does not hold its last frame at the end.
+                // The timeline only starts from Play, and holds its last frame at the end, so a long
+                // frame past the end still reaches the end check in Update.
                 director.playOnAwake = false;
-                director.extrapolationMode = DirectorWrapMode.None;
+                director.extrapolationMode = DirectorWrapMode.Hold;
             }
             // Cinematic cameras stay off until Play.
             SetCamsActive(false);

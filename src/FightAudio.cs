@@ -302,14 +302,16 @@ namespace YesilcamFighters
             float peak = 0f;
             for (int i = 0; i < d.Length; i++) peak = Mathf.Max(peak, Mathf.Abs(d[i]));
             if (peak <= 0f) return c;
-            // The start is the first frame whose channel-0 sample reaches 60% of the peak.
+            // The start is the first frame with a sample, on any channel, that reaches 60% of the peak.
             float thr = peak * 0.6f; int s = 0;
-            while (s < n && Mathf.Abs(d[s * ch]) < thr) s++;
+            while (s < d.Length && Mathf.Abs(d[s]) < thr) s++;
+            s /= ch;
             // Backs up by frequency/200 frames (5 ms, 220 frames at 44100 Hz) so the attack before
             // the threshold is kept.
             s = Mathf.Max(0, s - c.frequency / 200);
-            int e = n - 1;
-            while (e > s && Mathf.Abs(d[e * ch]) < peak * 0.003f) e--;
+            int e = d.Length - 1;
+            while (e > s * ch && Mathf.Abs(d[e]) < peak * 0.003f) e--;
+            e /= ch;
             int len = Mathf.Max(1, e - s + 1);
             var nd = new float[len * ch];
             Array.Copy(d, s * ch, nd, 0, nd.Length);

@@ -360,7 +360,7 @@ namespace YesilcamFighters
                 }
                 // The colour is set every frame, outside the change check, because the phase can
                 // change while the seconds stay the same.
-                _timer.color = match.Phase == MatchPhase.Fighting && s <= 10
+                _timer.color = match.Phase == MatchPhase.Fighting && s >= 0 && s <= 10
                     ? lowHealthColor : Color.white;
 
                 int r = match.IsFinalRound ? -1 : match.Round;

@@ -559,6 +559,8 @@ namespace YesilcamFighters
             // Same kind of spread as advance. For example, distance 0.5 over 10 frames is 3
             // units/s in the attacker's facing direction.
             _pushSpeed = distance / (_pushFramesLeft / 60f) * dir;
+            // One frame more, on which the motion stops, so all the pushback frames move.
+            _pushFramesLeft++;
         }
 
         void ApplyPushback()
@@ -566,8 +568,8 @@ namespace YesilcamFighters
             if (_pushFramesLeft <= 0) return;
             _pushFramesLeft--;
             Velocity.x = _pushSpeed;
-            // On the last pushback frame horizontal motion stops, except in the air, where jump
-            // drift continues.
+            // On the frame after the pushback horizontal motion stops, except in the air, where
+            // jump drift continues.
             if (_pushFramesLeft == 0 && State != FighterState.Airborne) Velocity.x = 0f;
         }
 

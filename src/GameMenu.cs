@@ -216,9 +216,9 @@ namespace YesilcamFighters
                 var pick = GameSettings.Arena;
                 // The int Random.Range excludes its upper bound, so this draws from count - 1
                 // values and then steps over the current index. The random pick is therefore
-                // always a different arena. With count 3 and current 1, a draw of 0 stays 0 and a
-                // draw of 1 becomes 2.
-                if (pick < 0) { pick = UnityEngine.Random.Range(0, Arena.ArenaCount - 1); if (pick >= Arena.CurrentArena) pick++; }
+                // always a different arena, unless there is only one. With count 3 and current 1,
+                // a draw of 0 stays 0 and a draw of 1 becomes 2.
+                if (pick < 0) { pick = UnityEngine.Random.Range(0, Arena.ArenaCount - 1); if (pick >= Arena.CurrentArena && Arena.ArenaCount > 1) pick++; }
                 if (pick != Arena.CurrentArena) Arena.SetArena(pick);
             }
 

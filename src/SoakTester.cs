@@ -61,13 +61,11 @@ namespace YesilcamFighters
             if (sim == null) sim = FindAnyObjectByType<FightSimulation>();
             if (match == null) match = FindAnyObjectByType<MatchManager>();
 
-            // Subscribed by method rather than lambda so that Cleanup can remove it with -=.
+            // Subscribed by method rather than lambda so that Cleanup can remove them with -=.
             sim.OnContact += OnContact;
-            sim.OnSpecial += (f, m) => { if (m.projectile) projectiles++; else bursts++; };
-            sim.OnSuper += (f, m) => supers++;
-            // Only unblocked contacts count, read from the defender's ComboTaken as each hit
-            // lands.
-            sim.OnContact += (a, d, m, b) => { if (!b) maxCombo = Mathf.Max(maxCombo, d.ComboTaken); };
+            sim.OnSpecial += OnSpecial;
+            sim.OnSuper += OnSuper;
+            sim.OnContact += OnComboContact;
             match.OnRoundEnd += OnRoundEnd;
             match.OnMatchEnd += OnMatchEnd;
             Application.logMessageReceived += OnLog;
@@ -116,6 +114,9 @@ namespace YesilcamFighters
             // restores the same saved timings.
             if (sim == null) return;
             sim.OnContact -= OnContact;
+            sim.OnSpecial -= OnSpecial;
+            sim.OnSuper -= OnSuper;
+            sim.OnContact -= OnComboContact;
             if (match)
             {
                 match.OnRoundEnd -= OnRoundEnd;
@@ -158,6 +159,13 @@ namespace YesilcamFighters
             _moveHits.TryGetValue(key, out int n);
             _moveHits[key] = n + 1;
         }
+
+        void OnSpecial(FighterController f, MoveData m) { if (m.projectile) projectiles++; else bursts++; }
+
+        void OnSuper(FighterController f, MoveData m) => supers++;
+
+        // Only unblocked contacts count, read from the defender's ComboTaken as each hit lands.
+        void OnComboContact(FighterController a, FighterController d, MoveData m, bool b) { if (!b) maxCombo = Mathf.Max(maxCombo, d.ComboTaken); }
 
         void OnRoundEnd(RoundEndKind kind, FighterController winner)
         {

@@ -227,6 +227,22 @@ namespace YesilcamFighters.Tests
                 if (p1.State == FighterState.Attack && (cpu.IsGuardingHigh || cpu.IsGuardingLow)) guarded++;
             }
             Assert.True(guarded > 0 && punished >= 3, $"guarded {guarded}, punished {punished}");
+
+            // Close in, P1's kicks land or are guarded: a press the CPU queues during hit- or blockstun waits for it to end.
+            var next = cpu.input.scripted;
+            int stunnedPresses = 0;
+            cpu.input.scripted = facing =>
+            {
+                var f = next(facing);
+                if (f.pressed != 0 && (cpu.State == FighterState.Hitstun || cpu.State == FighterState.Blockstun)) stunnedPresses++;
+                return f;
+            };
+            for (int i = 0; i < 600; i++)
+            {
+                p1.transform.position = new Vector3(cpu.transform.position.x - 0.7f, 0f, 0f);
+                StandIn.Frame();
+            }
+            Assert.Equal(0, stunnedPresses);
         }
 
         // CpuBrain: from 1.7 m it only starts moves of its table that reach that far; Hard attacks more often than Easy.

@@ -182,6 +182,19 @@ namespace YesilcamFighters.Tests
             Assert.Same(right, voice.clip);
         }
 
+        // Rule: a given clip is trimmed to 5 ms before the first frame where any channel reaches 60 % of the peak,
+        // up to the last frame where any channel is still over 0.3 % of it.
+        [Fact]
+        public void TrimKeepsASoundHeldByTheSecondChannel()
+        {
+            var d = new float[44100 * 2];
+            for (int i = 22050; i < 30870; i++) { d[i * 2] = 0.001f; d[i * 2 + 1] = 0.8f; }
+            var stereo = AudioClip.Create("Stereo", 44100, 2, 44100, false);
+            stereo.SetData(d, 0);
+            var trim = (AudioClip)typeof(FightAudio).GetMethod("Trim", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { stereo });
+            Assert.Equal(30870 - 22050 + 220, trim.samples);
+        }
+
         // Job 13: the main camera takes the rig's pose, centred on the fighters and backed off to fit
         // them with the margins; walking apart stops at MaxFighterSeparation, which follows the lens.
         [Fact]
