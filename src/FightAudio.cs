@@ -17,7 +17,7 @@ namespace YesilcamFighters
         public bool music = true;
 
         /// <summary>
-        /// The synth loops hard-code 44100, so this must stay equal to it.
+        /// The sample rate of every synthesized clip.
         /// </summary>
         const int Rate = 44100;
         AudioClip _whooshL, _whooshH, _hitL, _hitH, _block, _ko, _bell, _fight, _dbHit, _dbFinal;
@@ -85,7 +85,7 @@ namespace YesilcamFighters
             }
             if (match)
             {
-                // This second handler on OnRoundEnd adds a crowd reaction 0.75 s after the KO
+                // This extra handler on OnRoundEnd adds a crowd reaction 0.75 s after the KO
                 // sound. A time-up gets only the bell.
                 match.OnRoundEnd += (kind, w) => { if (kind != RoundEndKind.TimeUp) { PlayLater(Pick(crowdCheer, crowdLaugh), 0.75f, 0.6f); } };
                 match.OnRoundIntro += _ => Play(_bell, 0.8f, 1f);
@@ -195,9 +195,9 @@ namespace YesilcamFighters
                 PlayLater(N(cartoonFall), 0.25f, 0.7f);
             // A super always triggers a reaction, a heavy hit does 45% of the time, and so does
             // the third hit of a combo.
-            bool ahOoh = m.super || ((heavy && _rng.NextDouble() < 0.45) || d.ComboTaken == 3);
+            bool crowdReacts = m.super || ((heavy && _rng.NextDouble() < 0.45) || d.ComboTaken == 3);
             // Crowd reactions have a 3 s unscaled cooldown. It starts even if crowdOoh is empty.
-            if (ahOoh && Time.unscaledTime > _crowdUntil)
+            if (crowdReacts && Time.unscaledTime > _crowdUntil)
             {
                 _crowdUntil = Time.unscaledTime + 3f;
                 Play(N(crowdOoh), 0.6f, 1f);
@@ -340,32 +340,32 @@ namespace YesilcamFighters
 
         AudioClip SuperSting(float dur = 1.1f)
         {
-            int n = (int)(dur * 44100); var d = new float[n];
-            float p1 = 0f, p2 = 0f, at = 0f, fz = 0f;
+            int n = (int)(dur * Rate); var d = new float[n];
+            float p1 = 0f, p2 = 0f, impactPhase = 0f, fz = 0f;
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 float env0 = Mathf.Clamp01(t / 0.45f);
                 // The pitch rises quadratically from 180 Hz to 900 Hz at 0.45 s, with a second
                 // voice a fifth above.
                 float F = 180f + 720f * env0 * env0;
-                p1 += Mathf.PI * 2f * F / 44100f; p2 += Mathf.PI * 2f * F * 1.5f / 44100f;
+                p1 += Mathf.PI * 2f * F / Rate; p2 += Mathf.PI * 2f * F * 1.5f / Rate;
                 float sweep = t < 0.45f ? env0 : Mathf.Exp(-(t - 0.45f) * 14f);
                 fz += 0.2f * (Noise() - fz);
                 float rise = (Mathf.Sin(p1) * 0.5f + Mathf.Sin(p2) * 0.25f + fz * 0.6f)
                              * sweep * (0.75f + 0.25f * Mathf.Sin(t * 70f));
-                float sw = 0f;
+                float impact = 0f;
                 // A 70 Hz impact with bell-like partials enters at 0.42 s, overlapping the end of
                 // the rise.
                 if (t >= 0.42f)
                 {
                     float u = t - 0.42f;
-                    at += Mathf.PI * 2f * 70f / 44100f;
-                    sw = (Mathf.Sin(at) + 0.5f * Mathf.Sin(at * 2.76f) + 0.25f * Mathf.Sin(at * 5.4f))
+                    impactPhase += Mathf.PI * 2f * 70f / Rate;
+                    impact = (Mathf.Sin(impactPhase) + 0.5f * Mathf.Sin(impactPhase * 2.76f) + 0.25f * Mathf.Sin(impactPhase * 5.4f))
                          * Mathf.Exp(-u * 3.2f) * 0.9f;
                 }
                 // Tanh soft-clips the sum, and 0.85 keeps headroom.
-                d[i] = (float)Math.Tanh((rise + sw) * 1.3f) * 0.85f;
+                d[i] = (float)Math.Tanh((rise + impact) * 1.3f) * 0.85f;
             }
             return Make("super", d);
         }
@@ -373,13 +373,13 @@ namespace YesilcamFighters
         // Elektrik: açık ark, nadir çatlaklarla.
         AudioClip Zap(float dur = 0.5f)
         {
-            int n = (int)(dur * 44100); var d = new float[n];
+            int n = (int)(dur * Rate); var d = new float[n];
             float p = 0f, crack = 0f;
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 float env = Mathf.Min(1f, t / 0.01f) * Mathf.Exp(-t * 4f);
-                p += Mathf.PI * 2f * (100f + 30f * Mathf.Sin(t * 47f)) / 44100f;
+                p += Mathf.PI * 2f * (100f + 30f * Mathf.Sin(t * 47f)) / Rate;
                 float buzz = Mathf.Sign(Mathf.Sin(p)) * 0.35f + Mathf.Sin(p * 3f) * 0.15f;
                 if (_rng.NextDouble() < 0.004) crack = 1f;
                 crack *= 0.995f;
@@ -390,7 +390,7 @@ namespace YesilcamFighters
 
         AudioClip Whoosh(float dur, float cutoff, float amp)
         {
-            int n = (int)(dur * 44100); var d = new float[n];
+            int n = (int)(dur * Rate); var d = new float[n];
             float a = 0f, b = 0f;
             for (int i = 0; i < n; i++)
             {
@@ -400,7 +400,7 @@ namespace YesilcamFighters
                 // cutoff sweep: gelişen his
                 float fc = cutoff * (0.4f + 0.9f * Mathf.Sin(Mathf.PI * t));
                 // One-pole low-pass coefficient derived from the swept cutoff.
-                float ai = 1f - Mathf.Exp(-2f * Mathf.PI * fc / 44100f);
+                float ai = 1f - Mathf.Exp(-2f * Mathf.PI * fc / Rate);
                 a += ai * (Noise() - a);
                 b += ai * (a - b);
                 float hp = a - b * 0.5f;
@@ -411,14 +411,14 @@ namespace YesilcamFighters
 
         AudioClip Hit(float dur, float baseHz, float body, float snap)
         {
-            int n = (int)(dur * 44100); var d = new float[n];
+            int n = (int)(dur * Rate); var d = new float[n];
             float ph = 0f, lp = 0f;
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 // The pitch falls from 3.5× baseHz to baseHz within about 0.1 s.
                 float f = baseHz * (1f + 2.5f * Mathf.Exp(-t * 40f));
-                ph += Mathf.PI * 2f * f / 44100f;
+                ph += Mathf.PI * 2f * f / Rate;
                 // The decay is scaled by duration, so the thump reaches e^-9 at the clip's end for
                 // any dur.
                 float thump = Mathf.Sin(ph) * Mathf.Exp(-t * (9f / dur)) * body;
@@ -432,11 +432,11 @@ namespace YesilcamFighters
 
         AudioClip Block()
         {
-            int n = (int)(0.14f * 44100); var d = new float[n];
+            int n = (int)(0.14f * Rate); var d = new float[n];
             float bp1 = 0f, bp2 = 0;
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 float nz = Noise();
                 bp1 = 0.8f * (bp1 + nz - bp2); bp2 = nz;
                 float ring = Mathf.Sin(2f * Mathf.PI * 520f * t) * Mathf.Exp(-t * 45f);
@@ -448,13 +448,13 @@ namespace YesilcamFighters
 
         AudioClip Ko()
         {
-            int n = (int)(1.3f * 44100); var d = new float[n];
+            int n = (int)(1.3f * Rate); var d = new float[n];
             float ph = 0f, lp = 0f;
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 float f = 70f * (1f + 2.0f * Mathf.Exp(-t * 18f));
-                ph += Mathf.PI * 2f * f / 44100f;
+                ph += Mathf.PI * 2f * f / Rate;
                 float thump = Mathf.Sin(ph) * Mathf.Exp(-t * 3.2f);
                 lp += 0.08f * (Noise() - lp);
                 float grain = lp * Mathf.Exp(-t * 4f) * 2.5f;
@@ -467,13 +467,13 @@ namespace YesilcamFighters
 
         AudioClip Bell(float dur, float pitch)
         {
-            int n = (int)(dur * 44100); var d = new float[n];
+            int n = (int)(dur * Rate); var d = new float[n];
             var parts = new[] { 1f, 2.76f, 5.4f, 8.93f };
             var amps = new[] { 1f, 0.55f, 0.3f, 0.15f };
             float f0 = 420f * pitch;
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 float s = 0f;
                 for (int k = 0; k < parts.Length; k++)
                     s += Mathf.Sin(Mathf.PI * 2f * f0 * parts[k] * t) * amps[k] * Mathf.Exp(-t * (2.2f + 1.6f * k) / dur);
@@ -486,10 +486,10 @@ namespace YesilcamFighters
 
         AudioClip Tone(float dur, float hz)
         {
-            int n = (int)(dur * 44100); var d = new float[n];
+            int n = (int)(dur * Rate); var d = new float[n];
             for (int i = 0; i < n; i++)
             {
-                float t = i / 44100f;
+                float t = (float)i / Rate;
                 // Decays to e^-6 by the end and ramps in over 1.25 ms.
                 d[i] = Mathf.Sin(Mathf.PI * 2f * hz * t) * Mathf.Exp(-t * 6f / dur) * 0.4f * Mathf.Min(1f, t * 800f);
             }
@@ -502,7 +502,7 @@ namespace YesilcamFighters
             float step = beat / 4f;                                 // 1/16 nota
             int bars = 8, steps = bars * 16;
             // At 98 bpm, 128 sixteenths last about 19.59 s, or about 864,000 samples.
-            int len = (int)(steps * step * 44100);
+            int len = (int)(steps * step * Rate);
             var d = new float[len];
             var scale = new[] { 0f, 1f, 4f, 5f, 7f, 8f, 10f, 12f };
             float root = 146.83f;                                  // D3
@@ -518,7 +518,7 @@ namespace YesilcamFighters
             for (int s = 0; s < steps; s++)
             {
                 char c = beatPattern[s % 16];
-                int at = (int)(s * step * 44100);
+                int at = (int)(s * step * Rate);
                 if (c == 'D') AddDrum(d, at, 85f, 0.22f, 0.9f, 0.05f);
                 else if (c == 'T') AddDrum(d, at, 380f, 0.08f, 0.45f, 0.55f);
                 else if (c == 'k') AddDrum(d, at, 520f, 0.05f, 0.25f, 0.45f);
@@ -530,7 +530,7 @@ namespace YesilcamFighters
                 {
                     // Bass notes fall only on steps 0 and 8 of each bar.
                     if (s == 1 || s == 3) continue;                // sızlama için boşluk
-                    AddPluck(d, (int)((bb * 16 + s * 4) * step * 44100), Hz(bass[bb], -1), beat * 1.6f, 0.32f, 0.996f);
+                    AddPluck(d, (int)((bb * 16 + s * 4) * step * Rate), Hz(bass[bb], -1), beat * 1.6f, 0.32f, 0.996f);
                 }
             // Melodi: (derece, uzunluk(1/16)).
             var mel = new[,] {
@@ -544,10 +544,10 @@ namespace YesilcamFighters
             {
                 int deg = mel[i, 0]; int len16 = mel[i, 1];
                 float hz = Hz(deg, 1);
-                AddPluck(d, (int)(t16 * step * 44100), hz, len16 * step + 0.25f, 0.22f, 0.9965f);
+                AddPluck(d, (int)(t16 * step * Rate), hz, len16 * step + 0.25f, 0.22f, 0.9965f);
                 // Notes of 4 sixteenths or more get a quieter echo 2 steps later.
                 if (len16 >= 4)
-                    AddPluck(d, (int)((t16 + 2) * step * 44100), hz, len16 * step, 0.12f, 0.996f);
+                    AddPluck(d, (int)((t16 + 2) * step * Rate), hz, len16 * step, 0.12f, 0.996f);
                 t16 += len16;
             }
             // Master kompresyon sınırlama
@@ -564,12 +564,12 @@ namespace YesilcamFighters
 
         void AddDrum(float[] d, int at, float hz, float dur, float amp, float noise)
         {
-            int n = (int)(dur * 44100);
+            int n = (int)(dur * Rate);
             float ph = 0f;
             for (int i = 0; i < n && at + i < d.Length; i++)
             {
-                float t = i / 44100f;
-                ph += Mathf.PI * 2f * hz * (1f + 0.6f * Mathf.Exp(-t * 60f)) / 44100f;
+                float t = (float)i / Rate;
+                ph += Mathf.PI * 2f * hz * (1f + 0.6f * Mathf.Exp(-t * 60f)) / Rate;
                 float env = Mathf.Exp(-t * 4f / dur);
                 d[at + i] += (Mathf.Sin(ph) * (1f - noise) + Noise() * noise * Mathf.Exp(-t * 30f / dur)) * env * amp;
             }
@@ -578,10 +578,10 @@ namespace YesilcamFighters
         void AddPluck(float[] d, int at, float hz, float dur, float amp, float decay)
         {
             // The ring length is one period in samples; for example, 587.32 Hz gives 75.
-            int n = Mathf.Max(2, Mathf.RoundToInt(44100f / hz));
+            int n = Mathf.Max(2, Mathf.RoundToInt(Rate / hz));
             var ring = new float[n];
             for (int i = 0; i < n; i++) ring[i] = Noise();
-            int total = (int)(dur * 44100);
+            int total = (int)(dur * Rate);
             int ptr = 0;
             for (int i = 0; i < total && at + i < d.Length; i++)
             {
