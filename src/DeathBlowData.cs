@@ -22,7 +22,7 @@ namespace YesilcamFighters
         }
 
         public string displayName = "Ölüm Vuruşu";
-        public UnityEngine.Timeline.TimelineAsset timeline;
+        public TimelineAsset timeline;
 
         [Header("Vuruşlar")]
         public Impact[] impacts;

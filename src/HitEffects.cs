@@ -75,7 +75,7 @@ namespace YesilcamFighters
             {
                 position = point,
                 applyShapeToPosition = true,
-                startColor = (Color32)(blocked ? blockColor : (heavy ? heavyHitColor : hitColor)),
+                startColor = blocked ? blockColor : (heavy ? heavyHitColor : hitColor),
             };
             int count = blocked ? 10 : (heavy ? 34 : 18);
             _ps.Emit(emit, count);
@@ -88,7 +88,7 @@ namespace YesilcamFighters
                 velocity = Vector3.zero,
                 startSize = blocked ? 0.25f : (heavy ? 0.55f : 0.35f),
                 startLifetime = 0.08f,
-                startColor = (Color32)(blocked ? blockColor : Color.white),
+                startColor = blocked ? blockColor : Color.white,
             };
             _ps.Emit(flashEmit, 1);
         }

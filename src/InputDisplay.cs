@@ -102,7 +102,7 @@ namespace YesilcamFighters
         {
             if (pressed == 0) return "";
             string s = "";
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < ButtonNames.Length; i++)
                 if ((pressed & (1 << i)) != 0) s += (s.Length > 0 ? "+" : "") + ButtonNames[i];
             return s;
         }
