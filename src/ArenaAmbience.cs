@@ -580,7 +580,7 @@ namespace YesilcamFighters
                     // and is at the peak at a = 0.3. After 2.5 s both sprites are hidden, but the
                     // root keeps moving.
                     s.root.position = s.home + new Vector3(a * 4.5f, Mathf.Max(0f, Mathf.Sin(Mathf.Min(a, .6f) / .6f * Mathf.PI) * .6f), 0f);
-                    bool gL = a < 2.5f; s.idle.enabled = false; s.react.enabled = gL; Tint(s.react);
+                    bool visible = a < 2.5f; s.idle.enabled = false; s.react.enabled = visible; Tint(s.react);
                     continue;
                 }
                 bool reacting = t < s.reactUntil;
@@ -773,15 +773,15 @@ namespace YesilcamFighters
             {                                   // hafif titreşim
                 // The flicker factor stays between 0.84 and 1.
                 float v = .92f + .08f * Mathf.Sin(t * 13f + i * 1.7f) * Mathf.Sin(t * 3.1f + i);
-                float L = _lights * v;
+                float lit = _lights * v;
                 // The lit colour is scaled by 1.4, above 1, while the unlit colour follows the
                 // tint. By day _lights is 0, so bulbs show only the tinted unlit colour.
-                _mpb.SetColor("_Color", Color.Lerp(new Color(.75f, .72f, .65f) * _tint, new Color(1, .78f, .42f) * 1.4f, L));
+                _mpb.SetColor("_Color", Color.Lerp(new Color(.75f, .72f, .65f) * _tint, new Color(1, .78f, .42f) * 1.4f, lit));
                 _bulbs[i].SetPropertyBlock(_mpb);
-                _mpb.SetColor("_Color", new Color(1, .78f, .42f) * (.55f * L));
+                _mpb.SetColor("_Color", new Color(1, .78f, .42f) * (.55f * lit));
                 _glows[i].SetPropertyBlock(_mpb);
                 // Glows below 0.02 are switched off; by day every glow is off.
-                _glows[i].enabled = L > .02f;
+                _glows[i].enabled = lit > .02f;
             }
         }
 
@@ -947,7 +947,7 @@ namespace YesilcamFighters
             {
                 // u can be negative when t0 lies ahead. A dur of 0 counts as finished.
                 float u = g.dur > 0 ? (t - g.t0) / g.dur : 1f;
-                Vector3 pos = g.root.position; Vector3 face = Vector3.right; float wingMul = 1f, flapRate = 1f; bool rolled = false;
+                Vector3 pos = g.root.position; Vector3 face = Vector3.right; float wingMul = 1f, flapRate = 1f; bool isPerched = false;
 
                 switch (g.mode)
                 {
@@ -982,7 +982,7 @@ namespace YesilcamFighters
                         break;
 
                     case Gull.Mode.Perched:
-                        pos = g.perch; rolled = true;
+                        pos = g.perch; isPerched = true;
                         face = new Vector3(Mathf.Sin(t * .3f + g.flap) > 0 ? 1 : -1, 0, 0);   // ara sıra yön değiştirir
                         if (u >= 1f) ScareOne(g, t);
                         break;
@@ -1002,19 +1002,19 @@ namespace YesilcamFighters
                 // turns +x along face. face.y is zeroed so the body never pitches, and a near-zero
                 // face keeps the last rotation.
                 if (face.sqrMagnitude > .0001f) g.root.rotation = Quaternion.LookRotation(Vector3.Cross(face.normalized, Vector3.up));
-                float roll = rolled ? Mathf.Sin(t * 2.5f + g.flap) * 4f : 0f;
+                float roll = isPerched ? Mathf.Sin(t * 2.5f + g.flap) * 4f : 0f;
                 g.body.localRotation = Quaternion.Euler(0, 0, roll);
 
                 // The flap is ±38° × wingMul around a 5° bias, so a gliding cruise (wingMul 0.15)
                 // gives about ±5.7°. Perched wings are folded at -8° and turned 70° back.
-                float wing = rolled ? -8f : Mathf.Sin(t * 9f * flapRate + g.flap) * 38f * wingMul + 5f;
-                g.wingL.localRotation = Quaternion.Euler(rolled ? 0 : wing, 0, 0) * Quaternion.Euler(0, rolled ? -70f : 0, 0);
-                g.wingR.localRotation = Quaternion.Euler(rolled ? 0 : -wing, 0, 0) * Quaternion.Euler(0, rolled ? 70f : 0, 0);
+                float wing = isPerched ? -8f : Mathf.Sin(t * 9f * flapRate + g.flap) * 38f * wingMul + 5f;
+                g.wingL.localRotation = Quaternion.Euler(isPerched ? 0 : wing, 0, 0) * Quaternion.Euler(0, isPerched ? -70f : 0, 0);
+                g.wingR.localRotation = Quaternion.Euler(isPerched ? 0 : -wing, 0, 0) * Quaternion.Euler(0, isPerched ? 70f : 0, 0);
 
                 // At night only the first two gulls may show while perched. Any others that were
                 // perched when night fell stay hidden until they take off.
-                bool night = _time == TimeOfDay.Night && _gulls.IndexOf(g) > 1;
-                g.root.gameObject.SetActive(!(g.mode == Gull.Mode.Perched && night));
+                bool hideAtNight = _time == TimeOfDay.Night && _gulls.IndexOf(g) > 1;
+                g.root.gameObject.SetActive(!(g.mode == Gull.Mode.Perched && hideAtNight));
             }
         }
 

@@ -13,7 +13,7 @@ namespace YesilcamFighters
     {
         public float seconds = 12f;
         readonly StringBuilder _sb = new StringBuilder();
-        Renderer _bd;
+        Renderer _backdrop;
         float _t0, _worstL, _worstR, _worstT, _worstB;
         int _frames, _bad;
         bool _sawDeathBlow;
@@ -21,25 +21,25 @@ namespace YesilcamFighters
         void Start()
         {
             var v = GameObject.Find("IstanbulView");
-            _bd = v ? v.GetComponent<Renderer>() : null;
+            _backdrop = v ? v.GetComponent<Renderer>() : null;
             _t0 = Time.time;
         }
 
         void LateUpdate()
         {
             var cam = Camera.main;
-            if (cam == null || _bd == null) return;
-            var mmTmp = Object.FindAnyObjectByType<MatchManager>();
+            if (cam == null || _backdrop == null) return;
+            var match = Object.FindAnyObjectByType<MatchManager>();
             // The flag stays set, so the first frame of any later phase ends the run.
-            if (mmTmp != null && mmTmp.Phase == MatchPhase.DeathBlow) _sawDeathBlow = true;
+            if (match != null && match.Phase == MatchPhase.DeathBlow) _sawDeathBlow = true;
             // Ölüm darbesi sahnesi bitince ölçümü sonlandır.
-            if (_sawDeathBlow && mmTmp != null && mmTmp.Phase != MatchPhase.DeathBlow) { Write(); return; }
+            if (_sawDeathBlow && match != null && match.Phase != MatchPhase.DeathBlow) { Write(); return; }
             // The timeout counts from Start, not from the death blow.
             if (Time.time - _t0 > seconds) { Write(); return; }
-            var b = _bd.bounds;
+            var b = _backdrop.bounds;
             // Işınlar, dekorun merkezinde duran 30 birim yarıçaplı dikey bir silindirle
             // kesiştirilir.
-            var c3 = _bd.transform.position;
+            var c3 = _backdrop.transform.position;
             const float R = 30f;
             float overL = 0, overR = 0, overT = 0, overB = 0; bool parallel = false;
             // The four viewport corners plus the midpoints of the left and right edges.
@@ -57,9 +57,9 @@ namespace YesilcamFighters
                 // camera is inside the cylinder, this is where the ray leaves it.
                 var p = ray.GetPoint((-bq + Mathf.Sqrt(dq)) / (2 * a));
                 // Kesişim noktasının silindir etrafındaki açısı.
-                float y = Mathf.Atan2(p.x - c3.x, p.z - c3.z) * Mathf.Rad2Deg;
-                if (y < -150) overL = Mathf.Max(overL, -150 - y);
-                if (y > 150) overR = Mathf.Max(overR, y - 150);
+                float angle = Mathf.Atan2(p.x - c3.x, p.z - c3.z) * Mathf.Rad2Deg;
+                if (angle < -150) overL = Mathf.Max(overL, -150 - angle);
+                if (angle > 150) overR = Mathf.Max(overR, angle - 150);
                 overT = Mathf.Max(overT, p.y - b.max.y);
                 overB = Mathf.Max(overB, b.min.y - p.y);
             }
@@ -69,7 +69,7 @@ namespace YesilcamFighters
             {
                 _bad++;
                 // Only the first 39 bad frames are logged in detail; the rest are only counted.
-                if (_bad < 40) _sb.AppendLine($"t={Time.time - _t0:F2} phase={mmTmp?.Phase} cam={cam.transform.position} rot={cam.transform.eulerAngles} fov={cam.fieldOfView:F1} solTaşma={overL:F1}° sağTaşma={overR:F1}° üstTaşma={overT:F1}m paralelIşın={parallel}");
+                if (_bad < 40) _sb.AppendLine($"t={Time.time - _t0:F2} phase={match?.Phase} cam={cam.transform.position} rot={cam.transform.eulerAngles} fov={cam.fieldOfView:F1} solTaşma={overL:F1}° sağTaşma={overR:F1}° üstTaşma={overT:F1}m paralelIşın={parallel}");
             }
             _worstL = Mathf.Max(_worstL, overL);
             _worstR = Mathf.Max(_worstR, overR);
@@ -81,7 +81,7 @@ namespace YesilcamFighters
         {
             Directory.CreateDirectory("Temp/AutoTest");
             File.WriteAllText("Temp/AutoTest/camprobe.txt",
-                $"kare={_frames} taşan={_bad} enKötü sol={_worstL:F1} sağ={_worstR:F1} üst={_worstT:F1} alt={_worstB:F1} bd={_bd.bounds.min}..{_bd.bounds.max}\n" + _sb);
+                $"kare={_frames} taşan={_bad} enKötü sol={_worstL:F1} sağ={_worstR:F1} üst={_worstT:F1} alt={_worstB:F1} bd={_backdrop.bounds.min}..{_backdrop.bounds.max}\n" + _sb);
             Destroy(gameObject);
         }
     }

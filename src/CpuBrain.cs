@@ -324,8 +324,8 @@ namespace YesilcamFighters
             // needs CanFireProjectile; any other super needs distance under 1.6.
             if (_self.SuperReady && cfg != null && CanAct() && _cooldown == 0 && r < 0.35f + _p.aggression * 0.3f)
             {
-                bool projRange = !cfg.superMove.projectile || (_self.sim == null || _self.sim.CanFireProjectile(_self));
-                if (projRange && (cfg.superMove.projectile || dist < 1.6f))
+                bool canFire = !cfg.superMove.projectile || (_self.sim == null || _self.sim.CanFireProjectile(_self));
+                if (canFire && (cfg.superMove.projectile || dist < 1.6f))
                 {
                     StartSpecial(dir: 1, heavy: true, kick: true);
                     return;

@@ -289,10 +289,10 @@ namespace YesilcamFighters
         {
             var ta = _att.anim.animator.GetBoneTransform(imp.bone);
             var tv = _vic.anim.animator.GetBoneTransform(HumanBodyBones.Chest);
-            Vector3 pp = ta ? ta.position : _att.transform.position + Vector3.up;
+            Vector3 hitPos = ta ? ta.position : _att.transform.position + Vector3.up;
             // The hit effect appears 35% of the way from the striking bone to the victim's chest.
-            if (tv) pp = Vector3.Lerp(pp, tv.position, 0.35f);
-            if (hitEffects) hitEffects.Spawn(pp, false, true);
+            if (tv) hitPos = Vector3.Lerp(hitPos, tv.position, 0.35f);
+            if (hitEffects) hitEffects.Spawn(hitPos, false, true);
             if (impulse && imp.shake > 0) impulse.GenerateImpulseWithForce(imp.shake);
             OnImpact?.Invoke(imp.final);
             if (imp.final)
@@ -334,16 +334,16 @@ namespace YesilcamFighters
             if (_finalDone)
             {
                 // The 0.01 floor avoids dividing by zero when knockbackDuration is 0.
-                float p2 = Mathf.Clamp01((t - _kbT0) / Mathf.Max(0.01f, _data.knockbackDuration));
+                float progress = Mathf.Clamp01((t - _kbT0) / Mathf.Max(0.01f, _data.knockbackDuration));
                 // Quadratic ease-out from the final-hit position. Example: halfway through
-                // knockbackDuration (p2 = 0.5), the victim has covered 0.75 of knockbackDistance.
-                p.x = _kbStartX + f * _data.knockbackDistance * (1f - (1f - p2) * (1f - p2));
+                // knockbackDuration (progress = 0.5), the victim has covered 0.75 of knockbackDistance.
+                p.x = _kbStartX + f * _data.knockbackDistance * (1f - (1f - progress) * (1f - progress));
             }
             else if (_data.followStart >= 0 && t >= _data.followStart && t <= _data.followEnd)
             {
                 // Rakip, saldıranın kalçasının ve sıradaki vuran kemiğin önünde tutulur.
-                Vector3 f2 = _att.anim.animator.GetBoneTransform(HumanBodyBones.Hips).position;
-                f2.x += f * _data.followOffset;
+                Vector3 target = _att.anim.animator.GetBoneTransform(HumanBodyBones.Hips).position;
+                target.x += f * _data.followOffset;
                 if (_impactIndex < _data.impacts.Length)
                 {
                     var tip = _att.anim.animator.GetBoneTransform(_data.impacts[_impactIndex].bone);
@@ -352,11 +352,11 @@ namespace YesilcamFighters
                         float req = tip.position.x + f * _data.tipClearance; 
                      // The victim is pushed further if the striking bone plus tipClearance would
                      // reach past the hip-based target.
-                     if ((req - f2.x) * f > 0) f2.x = req;
+                     if ((req - target.x) * f > 0) target.x = req;
                     }
                 }
                 // One-way pull: the victim is only ever pushed forward.
-                if ((f2.x - p.x) * f > 0) p.x = f2.x;   // Tek yönlü çekme: rakip yalnızca ileri itilir.
+                if ((target.x - p.x) * f > 0) p.x = target.x;   // Tek yönlü çekme: rakip yalnızca ileri itilir.
             }
             // Applies to both the follow and the knockback, keeping the victim's push radius
             // inside the arena.
@@ -365,10 +365,10 @@ namespace YesilcamFighters
 
             if (logFollow)
             {
-                var solAt = _att.anim.animator.GetBoneTransform(
+                var tip = _att.anim.animator.GetBoneTransform(
                     _impactIndex < _data.impacts.Length ? _data.impacts[_impactIndex].bone : HumanBodyBones.Hips);
-                var rivalTip = _vic.anim.animator.GetBoneTransform(HumanBodyBones.Chest);
-                Debug.Log($"[DBFollow] t={t:F2} uç={(solAt ? solAt.position.x : 0f):F2} rakipKök={p.x:F2} rakipGöğüs={(rivalTip ? rivalTip.position.x : 0f):F2} fark={((rivalTip ? rivalTip.position.x : 0f) - (solAt ? solAt.position.x : 0f)) * f:F2}");
+                var victimChest = _vic.anim.animator.GetBoneTransform(HumanBodyBones.Chest);
+                Debug.Log($"[DBFollow] t={t:F2} uç={(tip ? tip.position.x : 0f):F2} rakipKök={p.x:F2} rakipGöğüs={(victimChest ? victimChest.position.x : 0f):F2} fark={((victimChest ? victimChest.position.x : 0f) - (tip ? tip.position.x : 0f)) * f:F2}");
             }
 
             UpdateMid();

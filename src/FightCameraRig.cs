@@ -100,9 +100,9 @@ namespace YesilcamFighters
 
             // Half the span plus the margin must fit across half the view. For a 4 m span, 3.4 /
             // 0.647 ≈ 5.26 m, which is then clamped to [minDistance, maxDistance].
-            float requiredHalfHeight = span * 0.5f + horizontalMargin;
+            float requiredHalfWidth = span * 0.5f + horizontalMargin;
             float requiredDistance = Mathf.Clamp(
-                requiredHalfHeight / HalfHorizontalFovTan(), minDistance, maxDistance);
+                requiredHalfWidth / HalfHorizontalFovTan(), minDistance, maxDistance);
 
             // On the first frame and in edit mode the camera snaps to the target, so it does not
             // drift in from the origin.

@@ -261,7 +261,7 @@ namespace YesilcamFighters
         }
         #endregion
 
-        #region Chain messages of words
+        #region Combo messages
 
         // Vuruş zinciri ilerledikçe, onu karşılayan alaycı bir laf da heceler.
         static readonly string[] ComboQuotes = new[]
@@ -286,12 +286,12 @@ namespace YesilcamFighters
             bar.comboT = 0f;                              // yaşat: bir an belirip silinir
         }
         #endregion
-        #region Contact/notification replies
+        #region Super announcement
 
         void OnSuper(FighterController f, MoveData m)
         {
             // Turkish culture makes "i" upper-case to "İ".
-            Announce(m.displayName.ToUpper(new System.Globalization.CultureInfo("tr-TR")) + "!",
+            Announce(m.displayName.ToUpper(new CultureInfo("tr-TR")) + "!",
                      MatchManager.NameOf(f), 1.1f, gold: true);
         }
         #endregion
@@ -432,9 +432,9 @@ namespace YesilcamFighters
             }
 
             // Without a death-blow component the prompt is never shown.
-            bool dyingBlowReady = sim.deathBlow != null && sim.deathBlow.IsAvailableFor(f);
-            b.ready.enabled = dyingBlowReady;
-            if (dyingBlowReady && f.input != null)
+            bool deathBlowReady = sim.deathBlow != null && sim.deathBlow.IsAvailableFor(f);
+            b.ready.enabled = deathBlowReady;
+            if (deathBlowReady && f.input != null)
             {
                 string keys = f.input.slot == PlayerSlot.P1 ? "Y + H" : "NUM5 + NUM2";
                 if (f.input.AssignedPad != null) keys += " / KOL Y + B";
@@ -442,22 +442,22 @@ namespace YesilcamFighters
                 if (b.ready.text != want) b.ready.text = want;
             }
 
-            if (dyingBlowReady)
+            if (deathBlowReady)
             {
                 float blink = 0.5f + 0.5f * Mathf.Sin(Time.unscaledTime * 8f);
                 b.ready.color = Color.Lerp(new Color(1f, 0.2f, 0.1f), frameColor, blink);
             }
 
             // Süper barı
-            b.meterShown = Mathf.MoveTowards(b.meterShown, f.Meter / 100f, dt * 2f);
+            b.meterShown = Mathf.MoveTowards(b.meterShown, f.Meter / FighterController.MaxMeter, dt * 2f);
             SetFraction(b.meterFill, b.rightSide, b.meterShown);
             if (f.SuperReady)
             {
                 float pulse = 0.5f + 0.5f * Mathf.Sin(Time.unscaledTime * 9f);
                 b.meterImage.color = Color.Lerp(new Color(0.3f, 0.6f, 1f), Color.white, pulse);
                 // With no input assigned, the hint falls back to the P1 keys.
-                string line1 = f.input != null && f.input.slot == PlayerSlot.P2 ? "NUM1/NUM2" : "G/H";
-                string want = "SÜPER HAZIR!  ↓↘→ + TEKME (" + line1 + ")";
+                string kickKeys = f.input != null && f.input.slot == PlayerSlot.P2 ? "NUM1/NUM2" : "G/H";
+                string want = "SÜPER HAZIR!  ↓↘→ + TEKME (" + kickKeys + ")";
                 if (b.meterLabel.text != want) b.meterLabel.text = want;
                 b.meterLabel.color = Color.Lerp(frameColor, Color.white, pulse);
             }

@@ -154,7 +154,7 @@ namespace YesilcamFighters
 
         void CheckHits()
         {
-            // Add mutual hit outcomes: when two attacks overlap on the same frame, both
+            // Mutual hits: when two attacks overlap on the same frame, both
             // fighters take their results (chip / KO together) instead of order privilege.
             Contact h1 = TestHit(fighter1, fighter2);
             // Both tests run before either Apply, so the first result cannot change the second
@@ -194,11 +194,11 @@ namespace YesilcamFighters
             if (move.level == HitLevel.High && def.IsLowPosture) return none;  // high attacks pass over crouching defenders
 
             Vector3 contact;
-            HurtZone tzone;
+            HurtZone zone;
             // The overlap is swept from HitboxStart to HitboxCenter, so a fast limb cannot skip
             // past a thin hurtbox between frames.
             if (!def.hurtboxes.Overlaps(att.HitboxStart, att.HitboxCenter,
-                                        move.hitboxRadius, out contact, out tzone))
+                                        move.hitboxRadius, out contact, out zone))
             {
                 // Debug: ıskalayan saldırıları konsola döker (ayar için)
                 if (logWhiffs)
@@ -247,8 +247,8 @@ namespace YesilcamFighters
                 c.defender.SetHealth(Mathf.Max(1f, c.defender.Health - c.move.damage * 0.15f));
 
             // Savunan duvara dayalıysa saldıran geri itilir.
-            float arena = arenaHalfWidth - c.defender.PushRadius;
-            if (!projectile && Mathf.Abs(c.defender.transform.position.x) >= arena - 0.05f)
+            float wallX = arenaHalfWidth - c.defender.PushRadius;
+            if (!projectile && Mathf.Abs(c.defender.transform.position.x) >= wallX - 0.05f)
                 c.attacker.StartPushback(c.blocked ? c.move.pushbackOnBlock : c.move.pushbackOnHit, -c.attacker.Facing, 10);
 
             // The heavy spark is used when the move shakes or knocks down, whether blocked or not.

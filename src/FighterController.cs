@@ -318,10 +318,10 @@ namespace YesilcamFighters
             if (pressed == 0 || config == null) return false;
 
             // alternate death-blow input: quarter-circle forward plus button
-            bool neutralAir = (pressed & 2) != 0 && input != null
+            bool deathBlowMotion = (pressed & 2) != 0 && input != null
                               && input.MotionMatches(FighterInput.QuarterCircleForward, 20);
             // Checked in priority order: death blow first, then specials, then normals.
-            if ((DeathBlowButtons || neutralAir) && sim != null && sim.deathBlow != null && sim.deathBlow.TryStart(this))
+            if ((DeathBlowButtons || deathBlowMotion) && sim != null && sim.deathBlow != null && sim.deathBlow.TryStart(this))
             {
                 _bufferedButtons = 0; _bufferAge = 99; return true;
             }
@@ -410,7 +410,7 @@ namespace YesilcamFighters
                 // Time-remap: speed the clip up/slow it down so the contact frames land when the sim hits.
                 float startupSpeed = ClipSpeed(move.clipActiveStart - move.clipStart, move.startup);
                 anim.SetAttackSpeed(startupSpeed);
-                anim.Play(move.AnimHash, HitClipStart, move.clipStart, fullRestart: true, speed: startupSpeed);
+                anim.Play(move.AnimHash, 0.05f, move.clipStart, fullRestart: true, speed: startupSpeed);
             }
         }
 
@@ -502,7 +502,7 @@ namespace YesilcamFighters
             StartPushback(m.pushbackOnBlock, attacker.Facing, frames: 10);
             if (anim)
             {
-                if (_blockCrouching) anim.Play(FighterAnimator.Crouch, HitClipStart);
+                if (_blockCrouching) anim.Play(FighterAnimator.Crouch, 0.05f);
                 else
                 {
                     float reactSpeed = ClipSpeed(BlockClipEnd - BlockClipStart, m.blockstun);
@@ -549,7 +549,7 @@ namespace YesilcamFighters
             if (anim)
             {
                 anim.SetReactSpeed(1.2f);
-                anim.Play(FighterAnimator.Knockdown, HitClipStart, 0f, fullRestart: true);
+                anim.Play(FighterAnimator.Knockdown, 0.05f, 0f, fullRestart: true);
             }
         }
 
@@ -666,7 +666,7 @@ namespace YesilcamFighters
                 {
                     float jumpSpeed = (JumpClipTakeoff - JumpClipStart) / (config.jumpSquatFrames / 60f);
                     anim.SetJumpSpeed(jumpSpeed);
-                    anim.Play(FighterAnimator.Jump, HitClipStart, JumpClipStart, fullRestart: true, speed: jumpSpeed);
+                    anim.Play(FighterAnimator.Jump, 0.05f, JumpClipStart, fullRestart: true, speed: jumpSpeed);
                     break;
                 }
                 case FighterState.Airborne:

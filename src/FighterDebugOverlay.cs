@@ -28,8 +28,8 @@ namespace YesilcamFighters
             // Mirrors the P1 panel with a 10-pixel margin from the right edge.
             Draw(new Rect(Screen.width - 330, 170, 320, 170), "P2", sim.fighter2);
 
-            string pause = sim.HitstopRemaining > 0 ? $"  <color=yellow>HITSTOP {sim.HitstopRemaining}</color>" : "";
-            GUI.Label(new Rect(Screen.width * 0.5f - 110, Screen.height - 60, 220, 24), $"Kare {sim.Frame}{pause}", _style);
+            string hitstop = sim.HitstopRemaining > 0 ? $"  <color=yellow>HITSTOP {sim.HitstopRemaining}</color>" : "";
+            GUI.Label(new Rect(Screen.width * 0.5f - 110, Screen.height - 60, 220, 24), $"Kare {sim.Frame}{hitstop}", _style);
             GUI.Label(new Rect(Screen.width * 0.5f - 230, Screen.height - 34, 460, 24),
                 "F1 panel · F2 hitbox/hurtbox · F3 girdi · F5 maçı sıfırla", _style);
         }

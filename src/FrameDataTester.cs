@@ -157,22 +157,22 @@ namespace YesilcamFighters
 
         struct Entry { public string label; public MoveData move; public FButton b; public bool down; public int x; }
 
-        static Entry ay(string l, MoveData m, FButton b, bool d = false, int x = 0) =>
+        static Entry Make(string l, MoveData m, FButton b, bool d = false, int x = 0) =>
             new Entry { label = l, move = m, b = b, down = d, x = x };
 
         static System.Collections.Generic.IEnumerable<Entry> Moves(FighterConfig c)
         {
             var all = new System.Collections.Generic.List<Entry>
             {
-                ay("HY", c.lightPunch, FButton.LightPunch), ay("AY", c.heavyPunch, FButton.HeavyPunch),
-                ay("HT", c.lightKick, FButton.LightKick), ay("AT", c.heavyKick, FButton.HeavyKick),
-                ay("↓HY", c.crouchLightPunch, FButton.LightPunch, true), ay("↓AY", c.crouchHeavyPunch, FButton.HeavyPunch, true),
-                ay("↓HT", c.crouchLightKick, FButton.LightKick, true), ay("↓AT", c.crouchHeavyKick, FButton.HeavyKick, true),
-                ay("→HY", c.forwardLightPunch, FButton.LightPunch, false, 1), ay("→AY", c.forwardHeavyPunch, FButton.HeavyPunch, false, 1),
-                ay("→HT", c.forwardLightKick, FButton.LightKick, false, 1), ay("→AT", c.forwardHeavyKick, FButton.HeavyKick, false, 1),
-                ay("←HY", c.backLightPunch, FButton.LightPunch, false, -1), ay("←AY", c.backHeavyPunch, FButton.HeavyPunch, false, -1),
-                ay("←HT", c.backLightKick, FButton.LightKick, false, -1), ay("←AT", c.backHeavyKick, FButton.HeavyKick, false, -1),
-                ay("↓↙←Y", c.specialBurst, FButton.LightPunch, false, -2),
+                Make("HY", c.lightPunch, FButton.LightPunch), Make("AY", c.heavyPunch, FButton.HeavyPunch),
+                Make("HT", c.lightKick, FButton.LightKick), Make("AT", c.heavyKick, FButton.HeavyKick),
+                Make("↓HY", c.crouchLightPunch, FButton.LightPunch, true), Make("↓AY", c.crouchHeavyPunch, FButton.HeavyPunch, true),
+                Make("↓HT", c.crouchLightKick, FButton.LightKick, true), Make("↓AT", c.crouchHeavyKick, FButton.HeavyKick, true),
+                Make("→HY", c.forwardLightPunch, FButton.LightPunch, false, 1), Make("→AY", c.forwardHeavyPunch, FButton.HeavyPunch, false, 1),
+                Make("→HT", c.forwardLightKick, FButton.LightKick, false, 1), Make("→AT", c.forwardHeavyKick, FButton.HeavyKick, false, 1),
+                Make("←HY", c.backLightPunch, FButton.LightPunch, false, -1), Make("←AY", c.backHeavyPunch, FButton.HeavyPunch, false, -1),
+                Make("←HT", c.backLightKick, FButton.LightKick, false, -1), Make("←AT", c.backHeavyKick, FButton.HeavyKick, false, -1),
+                Make("↓↙←Y", c.specialBurst, FButton.LightPunch, false, -2),
             };
             // Moves the config leaves null are skipped.
             foreach (var e in all) if (e.move != null) yield return e;

@@ -329,7 +329,7 @@ namespace YesilcamFighters
                 // Moves the character doesn't have are left out of the list.
                 if (m != null) sb.AppendLine($"<color=#FFC733>{keys}</color>  {m.displayName}");
             }
-            sb.AppendLine($"<color=#FFC733>{c.displayName.ToUpper(new System.Globalization.CultureInfo("tr-TR"))}</color>   (→ = rakibe doğru)");
+            sb.AppendLine($"<color=#FFC733>{c.displayName.ToUpper(new CultureInfo("tr-TR"))}</color>   (→ = rakibe doğru)");
             L("T", c.lightPunch); L("Y", c.heavyPunch); L("G", c.lightKick); L("H", c.heavyKick);
             L("→T", c.forwardLightPunch); L("→Y", c.forwardHeavyPunch); L("→G", c.forwardLightKick); L("→H", c.forwardHeavyKick);
             L("←T", c.backLightPunch); L("←Y", c.backHeavyPunch); L("←G", c.backLightKick); L("←H", c.backHeavyKick);
@@ -694,10 +694,10 @@ namespace YesilcamFighters
                 Place(_items[i].transform as RectTransform, new Vector2(0.5f, 1f), new Vector2(0, -24 - i * rh), new Vector2(940, rh - 6));
 
             float listH = 24 + _items.Count * rh;
-            bool imm = _screen == Screen.Controls;
+            bool controls = _screen == Screen.Controls;
             var b = _body.rectTransform;
             b.anchorMin = b.anchorMax = new Vector2(0.5f, 1f); b.pivot = new Vector2(0.5f, 1f);
-            if (imm)
+            if (controls)
             {
                 b.anchoredPosition = new Vector2(0, -290);
                 b.sizeDelta = new Vector2(1100, 460);
@@ -711,9 +711,9 @@ namespace YesilcamFighters
             }
             // Empty body text leaves only a 20-pixel margin under the list. Otherwise 80 is
             // reserved for it.
-            float panelH = imm ? 790 : 10 + listH + (string.IsNullOrEmpty(_body.text) ? 20 : 80);
-            _panel.sizeDelta = new Vector2(imm ? 1180 : 1100, panelH);
-            _panel.anchoredPosition = new Vector2(0, imm ? -170 : -250);
+            float panelH = controls ? 790 : 10 + listH + (string.IsNullOrEmpty(_body.text) ? 20 : 80);
+            _panel.sizeDelta = new Vector2(controls ? 1180 : 1100, panelH);
+            _panel.anchoredPosition = new Vector2(0, controls ? -170 : -250);
         }
 
         void SetTitle(string title, string sub)
@@ -742,8 +742,7 @@ namespace YesilcamFighters
             mr.targetGraphic = bg;
             mr.transition = Selectable.Transition.None;
             // Vertical navigation with wrap, so up on the first row reaches the last.
-            var nav = new Navigation { mode = Navigation.Mode.Vertical, wrapAround = true };
-            mr.navigation = nav;
+            mr.navigation = new Navigation { mode = Navigation.Mode.Vertical, wrapAround = true };
 
             var lbl = Label(row, "Label", 44, value == null ? TextAnchor.MiddleCenter : TextAnchor.MiddleLeft, Color.white);
             Place(lbl.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(value == null ? 0 : -20, 0),
