@@ -84,7 +84,7 @@ namespace YesilcamFighters
 
             InputFrame f = default;
             if (scripted != null) f = scripted(facing);
-            // Menü/duraklatma açıkken dövüş girdisi durur; the presses are dropped, not saved.
+            // Menü/duraklatma açıkken dövüş girdisi durur; basılanlar saklanmaz, atılır.
             else if (!GameMenu.IsOpen)
             {
                 bool left = false, right = false, up = false, down = false;
